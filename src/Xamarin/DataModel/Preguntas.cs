@@ -1,0 +1,29 @@
+namespace Xamarin.DataModel
+{
+    /// <summary>
+    /// Question and answer pair; the constructor takes the question first, then the answer.
+    /// </summary>
+    class Preguntas
+    {
+		private string pregunta;
+		private string respuesta;
+
+		public Preguntas(string p1,string p2)
+        {
+			pregunta = p1;
+			respuesta = p2;
+
+		}
+
+		public string Pregunta
+		{
+			get { return pregunta; }
+			set { pregunta = value; }
+		}
+		public string Respuesta
+		{
+			get { return respuesta; }
+			set { respuesta = value; }
+		}
+	}
+}
