@@ -1,4 +1,3 @@
-using Plugin.Connectivity.Abstractions;
 
 namespace TV_Universal
 {

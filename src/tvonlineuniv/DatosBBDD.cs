@@ -9,12 +9,12 @@ using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml;
 using System.Xml.Linq;
-using Android.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SQLite;
 using tvonlineuniv.Service;
 using TV_Universal;
+using TV_Universal.DataModel;
 using TV_Universal.DataModel.DVBI;
 using TVOnlineSpain;
 using Xamarin.DataModel;
@@ -29,7 +29,7 @@ namespace tvonlineuniv
         private static DatosBBDD item;
         private const string a = "API_KEY_A_PLACEHOLDER";
         private const string b = "API_KEY_B_PLACEHOLDER";
-        private const string url = "https://api.tvservice.example/index.php?v";
+        private static string url => Preferences.Get("urlApi", "https://api.tvservice.example/index.php?v");
         private bool errorLogos;
         private SQLiteAsyncConnection _getdb;
         internal CanList canal;
@@ -821,11 +821,11 @@ namespace tvonlineuniv
             try
             {
                 List<Servidores> lista = await this.getListaServidor();
-                // An empty server table is seeded here, but the loop still runs over the empty
-                // list it already read. No request is made until the next call.
+                // An empty server table is seeded here, and the seeded servers are read again.
                 if (lista.Count == 0)
                 {
                     await this.InicializarApp();
+                    lista = await this.getListaServidor();
                 }
                 foreach (Servidores s in lista)
                 {
@@ -885,6 +885,7 @@ namespace tvonlineuniv
                     if (lista.Count == 0)
                     {
                         await this.InicializarApp();
+                        lista = await this.getListaServidor();
                     }
                     foreach (Servidores s in lista)
                     {
@@ -1283,7 +1284,7 @@ namespace tvonlineuniv
                         aa.Url = url[i].InnerText.ToString();
                         // Channel addresses arrive Base64-encoded in the server XML. Every
                         // comparison below decodes them before comparing with the stored Url.
-                        aa.Url = Utilidades.Base64Decode(aa.Url);
+                        aa.Url = this.Base64Decode(aa.Url);
                         aa.UrlLogo = logo[i].InnerText.ToString();
                         aa.EPG = epg[i].InnerText.ToString();
                         aa.Pais = catpais[i].InnerText.ToString();
@@ -1322,7 +1323,7 @@ namespace tvonlineuniv
                         }
                         // All fields must match, and then the player number must match too, before
                         // the row counts as unchanged. In that case no update query runs.
-                        if (titulo[i].InnerText.Equals(aa.Nombre) && Utilidades.Base64Decode(url[i].InnerText).Equals(aa.Url) && logo[i].InnerText.Equals(aa.UrlLogo) && epg[i].InnerText.Equals(aa.EPG) && catpais[i].InnerText.Equals(aa.Pais)
+                        if (titulo[i].InnerText.Equals(aa.Nombre) && this.Base64Decode(url[i].InnerText).Equals(aa.Url) && logo[i].InnerText.Equals(aa.UrlLogo) && epg[i].InnerText.Equals(aa.EPG) && catpais[i].InnerText.Equals(aa.Pais)
                             && cat[i].InnerText.Equals(aa.Categoria) && tipo[i].InnerText.Equals(aa.Tipo) && datosExtra[i].InnerText.Equals(aa.Datos))
                         {
                             if (player[i].InnerText.Equals(aa.Player.ToString()))
@@ -1352,11 +1353,11 @@ namespace tvonlineuniv
                             }
                             catch (Exception e) { }
                         }
-                        if (!Utilidades.Base64Decode(url[i].InnerText).Equals(aa.Url))
+                        if (!this.Base64Decode(url[i].InnerText).Equals(aa.Url))
                         {
                             try
                             {
-                                await db.QueryAsync<CanList>("update CanList set url=? where ID='" + aa.ID + "'", Utilidades.Base64Decode(url[i].InnerText)).ConfigureAwait(false);
+                                await db.QueryAsync<CanList>("update CanList set url=? where ID='" + aa.ID + "'", this.Base64Decode(url[i].InnerText)).ConfigureAwait(false);
                             }
                             catch (Exception e) { }
                         }
@@ -1577,7 +1578,7 @@ namespace tvonlineuniv
                             {
                                 await Task.Run(async () =>
                                 {
-                                    Stream content_m3u = await new HttpClient().GetStreamAsync(peticion);
+                                    Stream content_m3u = new MemoryStream(await new HttpClient().GetByteArrayAsync(peticion));
                                     StreamReader reader = new StreamReader(content_m3u);
                                     try
                                     {
@@ -1589,9 +1590,10 @@ namespace tvonlineuniv
                                         //convertir w3u
                                         try
                                         {
-                                            // After M3U parsing fails, the reader has already been
-                                            // consumed, so this reads only what is left of the
-                                            // stream.
+                                            // After M3U parsing fails, the download is read again
+                                            // from its start.
+                                            content_m3u.Position = 0;
+                                            reader.DiscardBufferedData();
                                             JObject aa = JObject.Parse(await reader.ReadToEndAsync());
                                             ParseW3u parse = new ParseW3u();
                                             parse.readAll(aa);
@@ -1650,9 +1652,8 @@ namespace tvonlineuniv
                     subirListaPrivados.Add(aa);
                 } else
                 {
-                    // The URL is updated only when both the name and the URL differ. Rows reach
-                    // here only by a name match, so this condition never holds.
-                    if (!titulo[i].InnerText.ToString().Equals(aa.Nombre) && !url[i].InnerText.ToString().Equals(aa.Url))
+                    // Rows reach here by a name match; the URL is updated when it differs.
+                    if (!url[i].InnerText.ToString().Equals(aa.Url))
                     {
                         try
                         {
@@ -1732,10 +1733,9 @@ namespace tvonlineuniv
                 }
                 else
                 {
-                    // Every listed field must differ before the stored row is rewritten. A single
-                    // changed field leaves the row untouched.
-                    if (!datos[i].getTitulo().Equals(aa.Nombre) && !datos[i].getCategoria().Equals(aa.Categoria) &&
-                        !datos[i].getImagen().Equals(aa.Imagen) && !datos[i].getHeaders().Equals(aa.Datos) && !datos[i].getEPG().Equals(aa.EPG) &&
+                    // The stored row is rewritten when any listed field differs.
+                    if (!datos[i].getTitulo().Equals(aa.Nombre) || !datos[i].getCategoria().Equals(aa.Categoria) ||
+                        !datos[i].getImagen().Equals(aa.Imagen) || !datos[i].getHeaders().Equals(aa.Datos) || !datos[i].getEPG().Equals(aa.EPG) ||
                             !datos[i].getUrl().Equals(aa.Url))
                     {
                         try
@@ -1797,37 +1797,34 @@ namespace tvonlineuniv
                 }
                 if (aa == null)
                 {
+                    datos[i].IDLista = idlista;
                     subirListaPrivados.Add(datos[i]);
                 }
                 else
                 {
-                    // The same rule holds here: a shared channel is rewritten only when all of
-                    // these fields, and then player, type and URL as well, differ.
-                    if (!datos[i].Nombre.Equals(aa.Nombre) && !datos[i].Categoria.Equals(aa.Categoria) &&
-                        !datos[i].Datos.Equals(aa.Datos) && !datos[i].EPG.Equals(aa.EPG) && !datos[i].UrlLogo.Equals(aa.UrlLogo)
-                        && !datos[i].Pais.Equals(aa.Pais))
+                    // A shared channel is rewritten when any of these fields differs; a share leaves
+                    // some of them unset, so they are compared null-safe.
+                    var ppp = datos[i].Player;
+                    if (!String.Equals(datos[i].Nombre, aa.Nombre) || !String.Equals(datos[i].Categoria, aa.Categoria) ||
+                        !String.Equals(datos[i].Datos, aa.Datos) || !String.Equals(datos[i].EPG, aa.EPG) || !String.Equals(datos[i].UrlLogo, aa.UrlLogo)
+                        || !String.Equals(datos[i].Pais, aa.Pais) || !ppp.Equals(aa.Player) || !String.Equals(datos[i].Tipo, aa.Tipo) || !String.Equals(datos[i].Url, aa.Url))
                     {
-                        var ppp = datos[i].Player;
-                        // Player is compared against the text form of the stored player.
-                        if (!ppp.Equals(aa.Player.ToString()) && !datos[i].Tipo.Equals(aa.Tipo) && !datos[i].Url.Equals(aa.Url))
+                        try
                         {
-                            try
+                            aa.Url=  datos[i].Url;
+                            aa.Categoria = datos[i].Categoria;
+                            aa.Datos = datos[i].Datos;
+                            aa.EPG = datos[i].EPG;
+                            if (!String.Equals(aa.UrlLogo, datos[i].UrlLogo))
                             {
-                                aa.Url=  datos[i].Url;
-                                aa.Categoria = datos[i].Categoria;
-                                aa.Datos = datos[i].Datos;
-                                aa.EPG = datos[i].EPG;
-                                if (!aa.UrlLogo.Equals(datos[i].UrlLogo))
-                                {
-                                    aa.UrlLogo = datos[i].UrlLogo;
-                                }
-                                aa.Pais = datos[i].Pais;
-                                aa.Player =datos[i].Player;
-                                aa.Tipo = datos[i].Tipo;
-                                await db.UpdateAsync(aa).ConfigureAwait(false);
+                                aa.UrlLogo = datos[i].UrlLogo;
                             }
-                            catch (Exception e) { }
+                            aa.Pais = datos[i].Pais;
+                            aa.Player =datos[i].Player;
+                            aa.Tipo = datos[i].Tipo;
+                            await db.UpdateAsync(aa).ConfigureAwait(false);
                         }
+                        catch (Exception e) { }
                     }
                     Lista_canales.Remove(aa);
                 }
@@ -1985,11 +1982,15 @@ namespace tvonlineuniv
             List<String[]> listaEPG = new List<string[]>();
             List<M3U> lista = new List<M3U>();
             string a = "";
-            // Lines before the header are ignored. A file without "#EXTM3U" or "#M3U" returns an
-            // empty list.
+            // Lines before the header are ignored. A file without "#EXTM3U" or "#M3U" is not an
+            // M3U list and throws.
             while(a != null && (!a.Contains("#EXTM3U") && !a.Contains("#M3U")))
             {
                 a = await reader.ReadLineAsync();
+            }
+            if (a == null)
+            {
+                throw new FormatException("No M3U header");
             }
             if (a != null && (a.Contains("#EXTM3U") || a.Contains("#M3U")))
             {
@@ -2130,7 +2131,7 @@ namespace tvonlineuniv
             SQLiteAsyncConnection db = this.getDb();
             await db.CreateTableAsync<Servidores>().ConfigureAwait(false);
             Servidores servi = new Servidores();
-            servi.Nombre = "http://www.tvservice.example/appTV/";
+            servi.Nombre = Preferences.Get("urlServer", "http://www.tvservice.example/appTV/");
             servi.Preferencia = 1;
             await db.InsertAsync(servi).ConfigureAwait(false);
             servi = new Servidores();
@@ -2420,6 +2421,7 @@ namespace tvonlineuniv
                     if (lista_servidores.Count == 0)
                     {
                         await this.InicializarApp();
+                        lista_servidores = await this.getListaServidor();
                     }
 
                     foreach (Servidores s in lista_servidores)
@@ -2635,29 +2637,27 @@ namespace tvonlineuniv
                     {
                         urlLogos.Add(datos[i].Imagen);
                     }
-                    // As in the other merges, the row is changed only when all the listed fields
-                    // differ, player, data and type included.
-                    if (!datos[i].Url.Equals(aa2.Url) && !datos[i].Categoria.Equals(aa2.Categoria) &&
-                        !datos[i].Imagen.Equals(aa2.UrlLogo) && !datos[i].Pais.Equals(aa2.Pais) && !datos[i].EPG.Equals(aa2.EPG))
+                    // The row is changed when any of the listed fields differs, player, data and
+                    // type included; channels without server metadata have no country or type,
+                    // so the text fields are compared null-safe.
+                    if (!String.Equals(datos[i].Url, aa2.Url) || !String.Equals(datos[i].Categoria, aa2.Categoria) ||
+                        !String.Equals(datos[i].Imagen, aa2.UrlLogo) || !String.Equals(datos[i].Pais, aa2.Pais) || !String.Equals(datos[i].EPG, aa2.EPG)
+                        || !datos[i].Player.Equals(aa2.Player) || !String.Equals(datos[i].Datos, aa2.Datos) ||
+                            !String.Equals(datos[i].Tipo, aa2.Tipo))
                     {
-                        if (!datos[i].Player.Equals(aa2.Player) && !datos[i].Datos.Equals(aa2.Datos) &&
-                            !datos[i].Tipo.Equals(aa2.Tipo))
+                        if (!datos[i].Imagen.Equals(aa2.UrlLogo))
                         {
-                            if (!datos[i].Imagen.Equals(aa2.UrlLogo))
-                            {
-                                aa2.Imagen = datos[i].Imagen;
-                                aa2.UrlLogo = datos[i].Imagen;
-                            }
-                            aa2.Datos = datos[i].Datos;
-                            aa2.Url = datos[i].Url;
-                            aa2.Categoria = datos[i].Categoria;
-                            aa2.Pais = datos[i].Pais;
-                            aa2.EPG = datos[i].EPG;
-                            aa2.Player = datos[i].Player;
-                            aa2.Tipo = datos[i].Tipo;
-                            subirListaModificar.Add(aa2);
+                            aa2.Imagen = datos[i].Imagen;
+                            aa2.UrlLogo = datos[i].Imagen;
                         }
-                        
+                        aa2.Datos = datos[i].Datos;
+                        aa2.Url = datos[i].Url;
+                        aa2.Categoria = datos[i].Categoria;
+                        aa2.Pais = datos[i].Pais;
+                        aa2.EPG = datos[i].EPG;
+                        aa2.Player = datos[i].Player;
+                        aa2.Tipo = datos[i].Tipo;
+                        subirListaModificar.Add(aa2);
                     }
                     Lista_canales.Remove(aa2);
 

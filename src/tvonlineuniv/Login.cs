@@ -18,7 +18,7 @@ namespace tvonlineuniv
     /// <summary>
     /// NoHistory drops this screen from the back stack once the user moves on to Syncing.
     /// </summary>
-    [Activity(Theme = "@style/Theme.Leanback", NoHistory = true, ScreenOrientation = ScreenOrientation.Landscape)]
+    [Activity(Theme = "@style/Theme.Leanback", MainLauncher = true, NoHistory = true, ScreenOrientation = ScreenOrientation.Landscape)]
     public class Login : Activity
     {
         Button btLogin;

@@ -37,4 +37,46 @@ namespace Xamarin.DataModel
             return x.ID.CompareTo(y.ID);
         }
     }
+
+    /// <summary>
+    /// SQLite-net table of channels: the columns of CanListas, plus the fields of public and
+    /// private channels.
+    /// </summary>
+    public class CanList
+    {
+        [PrimaryKey, AutoIncrement]
+        public int ID { get; set; }
+        public int IDLista { get; set; }
+        [MaxLength(1000)]
+        public string Nombre { get; set; }
+        [MaxLength(1000)]
+        public string Alias { get; set; }
+        public bool Visibilidad { get; set; }
+        [MaxLength(1000)]
+        public string EPG { get; set; }
+        [MaxLength(1000)]
+        public string Categoria { get; set; }
+        [MaxLength(1000)]
+        public string Url { get; set; }
+        public bool Public { get; set; }
+        public bool Favorito { get; set; }
+        [MaxLength(1000)]
+        public string Pais { get; set; }
+        public short Player { get; set; }
+        public string Datos { get; set; }
+        [MaxLength(1000)]
+        public string Imagen { get; set; }
+        [MaxLength(1000)]
+        public string Tipo { get; set; }
+        [MaxLength(1000)]
+        public string UrlLogo { get; set; }
+    }
+
+    /// <summary>
+    /// A recently watched channel; a larger Tiempo is more recent.
+    /// </summary>
+    public class CanListRecently : CanList
+    {
+        public int Tiempo { get; set; }
+    }
 }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Plugin.Settings;
 using Newtonsoft.Json.Linq;
 
 

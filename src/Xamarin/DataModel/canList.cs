@@ -102,9 +102,7 @@ namespace Xamarin.DataModel
 			set
 			{
 				imagen = value;
-				// This raises "imagen" in lower case, so a binding to "Imagen" is not notified by
-				// this name.
-				this.onPropertyChanged(this, "imagen");
+				this.onPropertyChanged(this, "Imagen");
 			}
 		}
 		public string Datos

@@ -1,0 +1,61 @@
+using System.Reflection;
+using SQLite;
+using StandIn;
+using Xamarin.Essentials;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace tvonlineuniv.Tests
+{
+    /// <summary>
+    /// Each test gets a fresh Personal folder (settings, secure storage, SQLite files, icons) in a
+    /// temporary folder and a fresh DatosBBDD, with the app's address settings pointed at the
+    /// server stand-in, which starts once for the run on a copy of data/.
+    /// </summary>
+    public abstract class AppTest
+    {
+        static StandInServer server;
+        /// <summary>The stand-in's data folder; a test may add files to it.</summary>
+        protected static string Data;
+
+        protected StandInServer Server => server;
+        protected string Personal { get; }
+
+        protected AppTest()
+        {
+            Personal = Directory.CreateTempSubdirectory("personal").FullName;
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Personal);
+            SQLiteAsyncConnection.ResetPool();
+            typeof(DatosBBDD).GetField("item", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            if (server == null)
+            {
+                Data = Directory.CreateTempSubdirectory("data").FullName;
+                foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "data"), "*", SearchOption.AllDirectories))
+                {
+                    string copy = Path.Combine(Data, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "data"), file));
+                    Directory.CreateDirectory(Path.GetDirectoryName(copy));
+                    File.Copy(file, copy);
+                }
+                server = StandInServer.StartAsync(Data).GetAwaiter().GetResult();
+            }
+            foreach (var setting in server.Settings)
+            {
+                Preferences.Set(setting.Key, setting.Value);
+            }
+        }
+
+        internal DatosBBDD Datos => DatosBBDD.Instance;
+
+        /// <summary>The address of a file of the data folder, over plain HTTP.</summary>
+        protected string DataUrl(string path) => "http://127.0.0.1:" + server.HttpPort + "/" + path;
+
+        protected static async Task Until(Func<bool> done, int seconds = 20)
+        {
+            for (var end = DateTime.UtcNow.AddSeconds(seconds); !done() && DateTime.UtcNow < end;)
+            {
+                await Task.Delay(50);
+            }
+            Assert.True(done(), "timed out");
+        }
+    }
+}

@@ -1,0 +1,1 @@
+sample recording: match, still recording
