@@ -388,7 +388,7 @@ namespace tvonlineuniv
                             Categoria = categoria,
                             Datos = datosX,
                             EPG = epg,
-                            Favorito = false,
+                            Favorito = fav,
                             IDLista = 0,
                             Imagen = imagen,
                             Player = 0,

@@ -84,6 +84,9 @@ namespace Android.App
         static readonly List<Activity> stack = new List<Activity>();
         static readonly ConcurrentQueue<string> shown = new ConcurrentQueue<string>();
         static Type resource;
+        // The app's Resource class: the one of the last activity started, else found among the loaded assemblies.
+        static Type Res => resource ??= AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic)
+            .Select(a => a.GetType(a.GetName().Name + ".Resource")).FirstOrDefault(t => t != null);
 
         public static Context Context { get; } = new Context();
 
@@ -201,9 +204,9 @@ namespace Android.App
             Console.WriteLine(message);
         }
 
-        static int Id(string kind, string name) => (int)resource.GetNestedType(kind).GetField(name).GetValue(null);
+        static int Id(string kind, string name) => (int)Res.GetNestedType(kind).GetField(name).GetValue(null);
 
-        static string Name(string kind, int id) => resource.GetNestedType(kind).GetFields().First(f => (int)f.GetValue(null) == id).Name;
+        static string Name(string kind, int id) => Res.GetNestedType(kind).GetFields().First(f => (int)f.GetValue(null) == id).Name;
 
         static XElement Load(params string[] path) => XDocument.Load(Path.Combine(AppContext.BaseDirectory, "Resources", Path.Combine(path))).Root;
 
