@@ -24,19 +24,13 @@ namespace Xamarin.Essentials
             }
         }
 
-        // Stores value under key, or removes key when value is null; tells whether key was there.
-        internal static bool Write(string file, string key, JsonNode value)
+        internal static void Write(string file, string key, JsonNode value)
         {
             lock (gate)
             {
                 var o = Load(file);
-                bool had = o.Remove(key);
-                if (value != null)
-                {
-                    o[key] = value;
-                }
+                o[key] = value;
                 File.WriteAllText(PathOf(file), o.ToJsonString());
-                return had;
             }
         }
     }
@@ -45,18 +39,14 @@ namespace Xamarin.Essentials
     {
         const string F = "preferences.json";
 
-        public static bool ContainsKey(string key) => Store.Read(F, key) != null;
-        public static void Remove(string key) => Store.Write(F, key, null);
         public static string Get(string key, string defaultValue) => Store.Read(F, key)?.GetValue<string>() ?? defaultValue;
         public static bool Get(string key, bool defaultValue) => Store.Read(F, key)?.GetValue<bool>() ?? defaultValue;
         public static int Get(string key, int defaultValue) => Store.Read(F, key)?.GetValue<int>() ?? defaultValue;
         public static long Get(string key, long defaultValue) => Store.Read(F, key)?.GetValue<long>() ?? defaultValue;
-        public static double Get(string key, double defaultValue) => Store.Read(F, key)?.GetValue<double>() ?? defaultValue;
         public static void Set(string key, string value) => Store.Write(F, key, value);
         public static void Set(string key, bool value) => Store.Write(F, key, value);
         public static void Set(string key, int value) => Store.Write(F, key, value);
         public static void Set(string key, long value) => Store.Write(F, key, value);
-        public static void Set(string key, double value) => Store.Write(F, key, value);
     }
 
     public static class SecureStorage
@@ -70,8 +60,6 @@ namespace Xamarin.Essentials
             Store.Write(F, key, value);
             return Task.CompletedTask;
         }
-
-        public static bool Remove(string key) => Store.Write(F, key, null);
     }
 
     public static class MainThread
@@ -91,8 +79,6 @@ namespace Xamarin.Essentials
                 return Task.FromException(e);
             }
         }
-
-        public static void BeginInvokeOnMainThread(Action action) => Task.Run(() => InvokeOnMainThreadAsync(action));
     }
 
     public class FileResult

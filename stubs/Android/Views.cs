@@ -77,8 +77,6 @@ namespace Android.Widget
 
         public static Toast MakeText(Context context, int resId, ToastLength duration) => new Toast { text = Application.GetString(resId) };
 
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { text = text };
-
         public void Show() => Application.Shown("toast: " + text);
     }
 }

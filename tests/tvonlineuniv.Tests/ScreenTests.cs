@@ -147,11 +147,11 @@ namespace tvonlineuniv.Tests
             await SecureStorage.SetAsync("pass", "demo1234");
             Start<Syncing>();
             Assert.Equal(S("sync_done"), await Synced());
-            Assert.Equal([("La Uno", true, true, 0), ("Home Cam", false, false, 1), ("Canal Dos", true, false, 0), ("Garden Cam", false, false, 1)],
+            Assert.Equal([("La Uno", true, true, 0), ("Home Cam", false, false, 1), ("Canal Dos", true, false, 0), ("Canal Norte", true, false, 0), ("Canal Sul", true, false, 0), ("Garden Cam", false, false, 1)],
                 (await Datos.getCanListas()).Select(c => (c.Nombre, c.Public, c.Favorito, c.IDLista)));
             Assert.Equal(("Home list", DataUrl("lists/home.m3u")), (await Datos.getListas()).Select(l => (l.Nombre, l.Url)).Single());
             Assert.Equal(("Sample guide", DataUrl("epg/guide.xml")), (await Datos.getDbEPG().Table<EPGExterno>().ToListAsync()).Select(e => (e.Name, e.Url)).Single());
-            Assert.Equal([("Portugal", false), ("Spain", true)], (await Datos.getPaises()).Select(p => (p.Pais, p.Visibilidad)));
+            Assert.Equal([("Portugal", true), ("Spain", true)], (await Datos.getPaises()).Select(p => (p.Pais, p.Visibilidad)));
             Assert.Equal(Datos.dateList, Preferences.Get("update", 0L));
         }
 

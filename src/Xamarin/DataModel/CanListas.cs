@@ -42,22 +42,8 @@ namespace Xamarin.DataModel
     /// SQLite-net table of channels: the columns of CanListas, plus the fields of public and
     /// private channels.
     /// </summary>
-    public class CanList
+    public class CanList : CanListas
     {
-        [PrimaryKey, AutoIncrement]
-        public int ID { get; set; }
-        public int IDLista { get; set; }
-        [MaxLength(1000)]
-        public string Nombre { get; set; }
-        [MaxLength(1000)]
-        public string Alias { get; set; }
-        public bool Visibilidad { get; set; }
-        [MaxLength(1000)]
-        public string EPG { get; set; }
-        [MaxLength(1000)]
-        public string Categoria { get; set; }
-        [MaxLength(1000)]
-        public string Url { get; set; }
         public bool Public { get; set; }
         public bool Favorito { get; set; }
         [MaxLength(1000)]
