@@ -13,13 +13,11 @@ namespace TV_Universal
         public static void updateOrganizacion(int organizacion) => Preferences.Set("organizacion", organizacion);
 
         public static bool leerAddRtmp() => Preferences.Get("addRtmp", false);
-        public static void updateAddRtmp(bool add) => Preferences.Set("addRtmp", add);
 
         public static bool leerOneDrive() => Preferences.Get("oneDrive", false);
         public static void updateOneDrive(bool oneDrive) => Preferences.Set("oneDrive", oneDrive);
 
         public static string getServerDVBI() => Preferences.Get("serverDVBI", (string)null);
-        public static void setServerDVBI(string server) => Preferences.Set("serverDVBI", server);
 
         public static string leerServerEPG() => Preferences.Get("serverEPG", (string)null);
         public static void updateServerEPG(string server) => Preferences.Set("serverEPG", server);
@@ -30,14 +28,12 @@ namespace TV_Universal
         public static int leerContAvisoEPGdias() => Preferences.Get("contAvisoEPGdias", 15);
         public static void updateContAvisoEPGdias(int dias) => Preferences.Set("contAvisoEPGdias", dias);
 
-        public static int leerDiasEPG() => Preferences.Get("diasEPG", 2);
         public static void addDiasEPG(int dias) => Preferences.Set("diasEPG", dias);
 
         public static long getLastUpdateDB() => Preferences.Get("lastUpdateDB", 0L);
         public static void setLastUpdateDB(long date) => Preferences.Set("lastUpdateDB", date);
 
         public static bool leerVisibilidadAutomaticaPublicos() => Preferences.Get("visibilidadAutomaticaPublicos", true);
-        public static void updateVisibilidadAutomaticaPublicos(bool visible) => Preferences.Set("visibilidadAutomaticaPublicos", visible);
 
         /// <summary>
         /// Records whether the servers offer a newer version than the running one.
@@ -46,6 +42,5 @@ namespace TV_Universal
         {
             Preferences.Set("nuevaVersion", Version.TryParse(versionServidor, out Version servidor) && servidor > Version.Parse(versionApp));
         }
-        public static bool leerNuevaVersion() => Preferences.Get("nuevaVersion", false);
     }
 }

@@ -277,19 +277,4 @@ namespace StandIn
             else c.Response.StatusCode = 404;
         }
     }
-
-    static class Program
-    {
-        static async Task Main(string[] args)
-        {
-            await using var s = await StandInServer.StartAsync(args.Length > 0 ? args[0] : "stubs/sample-data", args.Length > 1 ? int.Parse(args[1]) : 11003);
-            Console.WriteLine($"http 127.0.0.1:{s.HttpPort}  https localhost:{s.HttpsPort}  device 127.0.0.1:{s.DevicePort}");
-            foreach (var kv in s.Settings) Console.WriteLine($"{kv.Key}={kv.Value}");
-            Console.WriteLine("Ctrl+C or end of input stops it.");
-            var stop = new TaskCompletionSource();
-            Console.CancelKeyPress += (_, e) => { e.Cancel = true; stop.TrySetResult(); };
-            _ = Task.Run(() => { while (Console.In.ReadLine() != null) { } stop.TrySetResult(); });
-            await stop.Task;
-        }
-    }
 }

@@ -10,7 +10,8 @@ namespace tvonlineuniv.Tests
     /// <summary>
     /// Each test gets a fresh Personal folder (settings, secure storage, SQLite files, icons) in a
     /// temporary folder and a fresh DatosBBDD, with the app's address settings pointed at the
-    /// server stand-in, which starts once for the run on a copy of data/.
+    /// server stand-in, which starts once for the run on a copy of stubs/sample-data with short
+    /// sign-in codes and a second country in the demo backup.
     /// </summary>
     public abstract class AppTest
     {
@@ -36,6 +37,9 @@ namespace tvonlineuniv.Tests
                     Directory.CreateDirectory(Path.GetDirectoryName(copy));
                     File.Copy(file, copy);
                 }
+                string config = Path.Combine(Data, "config.txt"), backup = Path.Combine(Data, "accounts", "demo", "backup.xml");
+                File.WriteAllText(config, File.ReadAllText(config).Replace("codeExpires=900", "codeExpires=4").Replace("codeInterval=5", "codeInterval=1"));
+                File.WriteAllText(backup, File.ReadAllText(backup).Replace("</backup>", "  <paises><pais>Portugal</pais></paises>\n</backup>"));
                 server = StandInServer.StartAsync(Data).GetAwaiter().GetResult();
             }
             foreach (var setting in server.Settings)

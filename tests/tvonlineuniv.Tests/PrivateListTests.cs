@@ -1,6 +1,6 @@
 using Newtonsoft.Json.Linq;
-using TV_Universal;
 using Xamarin.DataModel;
+using Xamarin.Essentials;
 
 namespace tvonlineuniv.Tests
 {
@@ -51,7 +51,7 @@ namespace tvonlineuniv.Tests
             Assert.Equal(("http://h/a", "http://h/a.png", "News"), (r[0].Url, r[0].Imagen, r[0].Categoria));
             Assert.Equal("User-Agent=UA&Referer=http://r/", string.Join("&", JArray.Parse(r[0].Datos).Select(h => h["k"] + "=" + h["v"])));
             Write("lists/pl.m3u", M("http://h/a2", ""));
-            Estadisticas.updateAddRtmp(true);
+            Preferences.Set("addRtmp", true);
             r = await Sync(id);
             Names(r, "Alpha", "Radio");
             Assert.Equal("http://h/a2", r[0].Url);

@@ -1,1 +1,0 @@
-sample recording: match, still recording
