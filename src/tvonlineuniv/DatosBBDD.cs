@@ -1988,10 +1988,6 @@ namespace tvonlineuniv
             {
                 a = await reader.ReadLineAsync();
             }
-            if (a == null)
-            {
-                throw new FormatException("No M3U header");
-            }
             if (a != null && (a.Contains("#EXTM3U") || a.Contains("#M3U")))
             {
                 
@@ -2082,6 +2078,10 @@ namespace tvonlineuniv
                         catch (Exception e) { }
                     }
                 }
+            }
+            else
+            {
+                throw new FormatException("No M3U header");
             }
             return lista;
         }
