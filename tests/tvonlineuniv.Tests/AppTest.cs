@@ -50,6 +50,13 @@ namespace tvonlineuniv.Tests
 
         internal DatosBBDD Datos => DatosBBDD.Instance;
 
+        /// <summary>Stores the account that the app reads from SecureStorage ("user", "pass").</summary>
+        protected static async Task SignIn(string user, string pass)
+        {
+            await SecureStorage.SetAsync("user", user);
+            await SecureStorage.SetAsync("pass", pass);
+        }
+
         /// <summary>The address of a file of the data folder, over plain HTTP.</summary>
         protected string DataUrl(string path) => "http://127.0.0.1:" + server.HttpPort + "/" + path;
 

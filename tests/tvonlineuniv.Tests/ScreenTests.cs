@@ -143,8 +143,7 @@ namespace tvonlineuniv.Tests
         [Fact]
         public async Task AccountSyncImportsBackupThenPublicChannels()
         {
-            await SecureStorage.SetAsync("user", "demo");
-            await SecureStorage.SetAsync("pass", "demo1234");
+            await SignIn("demo", "demo1234");
             Start<Syncing>();
             Assert.Equal(S("sync_done"), await Synced());
             Assert.Equal([("La Uno", true, true, 0), ("Home Cam", false, false, 1), ("Canal Dos", true, false, 0), ("Canal Norte", true, false, 0), ("Canal Sul", true, false, 0), ("Garden Cam", false, false, 1)],
@@ -159,8 +158,7 @@ namespace tvonlineuniv.Tests
         [Fact]
         public async Task UnreachableServerShowsSyncFailed()
         {
-            await SecureStorage.SetAsync("user", "demo");
-            await SecureStorage.SetAsync("pass", "demo1234");
+            await SignIn("demo", "demo1234");
             Preferences.Set("urlApi", "http://127.0.0.1:1/api/index.php?v");
             Preferences.Set("urlServer", "http://127.0.0.1:1/appTV/");
             Start<Syncing>();

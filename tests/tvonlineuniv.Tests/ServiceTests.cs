@@ -1,5 +1,4 @@
 using TV_Universal.DataModel;
-using Xamarin.Essentials;
 
 namespace tvonlineuniv.Tests
 {
@@ -15,12 +14,6 @@ namespace tvonlineuniv.Tests
 
         static Task<T> WithDevice<T>(string ip, long seen, Func<Task<T>> run) => With("accounts/demo/devices.xml",
             s => s.Replace("</devices>", $"<device><name>N</name><ip>{ip}</ip><code>C</code><lastDate>{seen}</lastDate></device></devices>"), run);
-
-        static async Task SignIn(string user, string pass)
-        {
-            await SecureStorage.SetAsync("user", user);
-            await SecureStorage.SetAsync("pass", pass);
-        }
 
         /// <summary>The stored account is checked; only the right password passes and gives the backup date.</summary>
         [Fact]
