@@ -179,9 +179,12 @@ namespace tvonlineuniv
                 }
                 string res = await response.Content.ReadAsStringAsync();
 
-                // The update date is stored only after the backup import has run. Its bool result
-                // is ignored, so a failed import still marks the data as synced.
-                await saveXMLBackup(res);
+                // The update date is stored only after the backup import has succeeded, so a failed
+                // import is tried again on the next sync.
+                if (!await saveXMLBackup(res))
+                {
+                    return false;
+                }
                 Preferences.Set("update", dateList);
                 Estadisticas.setLastUpdateDB(0);
                 return true;

@@ -27,11 +27,12 @@ namespace tvonlineuniv
 
         static async Task<bool> Sincronizar()
         {
+            bool backup = true;
             if (await DatosBBDD.Instance.checkStatusAccount())
             {
-                await DatosBBDD.Instance.syncInformation();
+                backup = await DatosBBDD.Instance.syncInformation();
             }
-            return await DatosBBDD.Instance.ActualizarListaPublica();
+            return await DatosBBDD.Instance.ActualizarListaPublica() && backup;
         }
     }
 }

@@ -57,6 +57,15 @@ namespace tvonlineuniv.Tests
             await SecureStorage.SetAsync("pass", pass);
         }
 
+        /// <summary>Runs with a file of the data folder changed, then puts it back.</summary>
+        protected static async Task<T> With<T>(string file, Func<string, string> change, Func<Task<T>> run)
+        {
+            var f = Path.Combine(Data, file);
+            var old = File.ReadAllText(f);
+            File.WriteAllText(f, change(old));
+            try { return await run(); } finally { File.WriteAllText(f, old); }
+        }
+
         /// <summary>The address of a file of the data folder, over plain HTTP.</summary>
         protected string DataUrl(string path) => "http://127.0.0.1:" + server.HttpPort + "/" + path;
 

@@ -139,11 +139,14 @@ namespace tvonlineuniv.Tests
             Assert.NotEqual(0, Estadisticas.getLastUpdateDB());
         }
 
-        /// <summary>Job 5: an account's sync imports its backup (channels, lists, EPG sources, visible countries), then the public channels of its countries.</summary>
+        /// <summary>Job 5: an account's sync imports its backup (channels, lists, EPG sources, visible countries), then the public channels of its countries;
+        /// a backup that fails to import shows sync_failed and is not marked updated, so the next sync imports it.</summary>
         [Fact]
         public async Task AccountSyncImportsBackupThenPublicChannels()
         {
             await SignIn("demo", "demo1234");
+            Assert.Equal(S("sync_failed"), await With("accounts/demo/backup.xml", s => s.Remove(s.Length / 2), () => { Start<Syncing>(); return Synced(); }));
+            Assert.Equal(0L, Preferences.Get("update", 0L));
             Start<Syncing>();
             Assert.Equal(S("sync_done"), await Synced());
             Assert.Equal([("La Uno", true, true, 0), ("Home Cam", false, false, 1), ("Canal Dos", true, false, 0), ("Canal Norte", true, false, 0), ("Canal Sul", true, false, 0), ("Garden Cam", false, false, 1)],

@@ -4,14 +4,6 @@ namespace tvonlineuniv.Tests
 {
     public class ServiceTests : AppTest
     {
-        static async Task<T> With<T>(string file, Func<string, string> change, Func<Task<T>> run)
-        {
-            var f = Path.Combine(Data, file);
-            var old = File.ReadAllText(f);
-            File.WriteAllText(f, change(old));
-            try { return await run(); } finally { File.WriteAllText(f, old); }
-        }
-
         static Task<T> WithDevice<T>(string ip, long seen, Func<Task<T>> run) => With("accounts/demo/devices.xml",
             s => s.Replace("</devices>", $"<device><name>N</name><ip>{ip}</ip><code>C</code><lastDate>{seen}</lastDate></device></devices>"), run);
 
