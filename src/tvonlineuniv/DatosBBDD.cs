@@ -2717,10 +2717,10 @@ namespace tvonlineuniv
                                 ask = false;
                                 continue;
                             }
-                            var fis = fileZip.Open();
+                            using var fis = fileZip.Open();
                             // The file is written before the database row, so a failed insert
                             // leaves a file that no pack references.
-                            var fos = File.Create(rutaFile);
+                            using var fos = File.Create(rutaFile);
                             await fis.CopyToAsync(fos);
                             fos.Dispose();
                             fis.Dispose();

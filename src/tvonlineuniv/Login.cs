@@ -136,7 +136,8 @@ namespace tvonlineuniv
         }
 
         /// <summary>
-        /// Async void handler: exceptions are swallowed here because nothing else can observe them.
+        /// Async void handler: exceptions end here because nothing else can observe them. An expired
+        /// code is told by the timer; any other failure is a failed sign-in.
         /// </summary>
         private async void BtLogin_Click(object sender, EventArgs e)
         {
@@ -155,6 +156,10 @@ namespace tvonlineuniv
             }
             catch (System.Exception ex)
             {
+                if (!(ex is TimeoutException))
+                {
+                    Toast.MakeText(this, Resource.String.login_fail, ToastLength.Long).Show();
+                }
             }
         }
     }

@@ -14,8 +14,8 @@ namespace Xamarin.DataModel {
 				JToken groups = json ["groups"];
 				readGroups (groups, cat);
 			} catch (Exception e) {
-
-
+				// A list without its name or groups is not a W3U list.
+				throw;
 			}
 		}
 		void readGroups(JToken json,String cat){
