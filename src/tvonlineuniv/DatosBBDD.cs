@@ -1532,7 +1532,7 @@ namespace tvonlineuniv
                                 // service list is used.
                                 foreach (ServiceListURI listaUri in disponible.ServiceListURI)
                                 {
-                                    m3uServices = await ServiceDVBI.Instance.GetChannelsFromListDBVI(listaUri.URI);
+                                    m3uServices = await ServiceDVBI.Instance.GetChannelsFromListDVBI(listaUri.URI);
                                     if (m3uServices != null)
                                     {
                                         break;

@@ -17,11 +17,11 @@ namespace tvonlineuniv.Tests
                 ["North Channels>" + DataUrl("dvbi/south.xml")]], lists);
         }
 
-        /// <summary>GetChannelsFromListDBVI reads each service's name, DASH address and logo.</summary>
+        /// <summary>GetChannelsFromListDVBI reads each service's name, DASH address and logo.</summary>
         [Fact]
         public async Task ServiceListGivesNamesDashAddressesAndLogo()
         {
-            var list = await ServiceDVBI.Instance.GetChannelsFromListDBVI(DataUrl("dvbi/north.xml"));
+            var list = await ServiceDVBI.Instance.GetChannelsFromListDVBI(DataUrl("dvbi/north.xml"));
             Assert.Equal(["North One", "North Two", "North Air"], list.Service.Select(s => s.ServiceName));
             Assert.Equal([DataUrl("dash/one/manifest.mpd"), DataUrl("dash/two/manifest.mpd"), null],
                 list.Service.Select(s => s.ServiceInstance.DASHDeliveryParameters?.UriBasedLocation.URI));
@@ -35,9 +35,9 @@ namespace tvonlineuniv.Tests
         {
             Assert.Null(await ServiceDVBI.Instance.GetRegistry(DataUrl("lists/home.m3u")));
             Assert.Null(await ServiceDVBI.Instance.GetRegistry(DataUrl("dvbi/north.xml")));
-            Assert.Null(await ServiceDVBI.Instance.GetChannelsFromListDBVI(DataUrl("lists/home.m3u")));
-            Assert.Null(await ServiceDVBI.Instance.GetChannelsFromListDBVI(DataUrl("dvbi/registry.xml")));
-            Assert.Null(await ServiceDVBI.Instance.GetChannelsFromListDBVI(DataUrl("dvbi/missing.xml")));
+            Assert.Null(await ServiceDVBI.Instance.GetChannelsFromListDVBI(DataUrl("lists/home.m3u")));
+            Assert.Null(await ServiceDVBI.Instance.GetChannelsFromListDVBI(DataUrl("dvbi/registry.xml")));
+            Assert.Null(await ServiceDVBI.Instance.GetChannelsFromListDVBI(DataUrl("dvbi/missing.xml")));
         }
     }
 }

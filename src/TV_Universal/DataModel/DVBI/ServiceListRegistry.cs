@@ -72,15 +72,13 @@ namespace TV_Universal.DataModel.DVBI
             try
             {
                 var response = await http.GetAsync(url);
-                // The body is XML despite the variable name; it is read whole as a string before
-                // parsing.
-                var json = await response.Content.ReadAsStringAsync();
+                // The body is read whole as a string before parsing.
+                var xml = await response.Content.ReadAsStringAsync();
                 var ser = new XmlSerializer(typeof(ServiceListEntryPoints));
                 // DTDs are refused and no resolver is set, so external entities and remote schemas
                 // in the downloaded document are never fetched.
-                var reader = XmlReader.Create(new StringReader(json), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
-                var channels = (ServiceListEntryPoints)ser.Deserialize(reader);
-                return channels;
+                var reader = XmlReader.Create(new StringReader(xml), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
+                return (ServiceListEntryPoints)ser.Deserialize(reader);
             }
             catch (Exception ex)
             {
@@ -93,7 +91,7 @@ namespace TV_Universal.DataModel.DVBI
         /// Same fetch-and-parse pattern as GetRegistry, but for a single ServiceList; a null url
         /// falls back to the registry address.
         /// </summary>
-        internal async Task<ServiceList> GetChannelsFromListDBVI(string url)
+        internal async Task<ServiceList> GetChannelsFromListDVBI(string url)
         {
             if (url == null)
             {
@@ -102,12 +100,11 @@ namespace TV_Universal.DataModel.DVBI
             try
             {
                 var response = await http.GetAsync(url);
-                var json = await response.Content.ReadAsStringAsync();
+                var xml = await response.Content.ReadAsStringAsync();
 
                 var ser = new XmlSerializer(typeof(ServiceList));
-                var reader = XmlReader.Create(new StringReader(json), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
-                var channels = (ServiceList)ser.Deserialize(reader);
-                return channels;
+                var reader = XmlReader.Create(new StringReader(xml), new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null });
+                return (ServiceList)ser.Deserialize(reader);
             }
             catch (Exception ex)
             {
