@@ -1807,10 +1807,9 @@ namespace tvonlineuniv
                 {
                     // A shared channel is rewritten when any of these fields differs; a share leaves
                     // some of them unset, so they are compared null-safe.
-                    var ppp = datos[i].Player;
                     if (!String.Equals(datos[i].Nombre, aa.Nombre) || !String.Equals(datos[i].Categoria, aa.Categoria) ||
                         !String.Equals(datos[i].Datos, aa.Datos) || !String.Equals(datos[i].EPG, aa.EPG) || !String.Equals(datos[i].UrlLogo, aa.UrlLogo)
-                        || !String.Equals(datos[i].Pais, aa.Pais) || !ppp.Equals(aa.Player) || !String.Equals(datos[i].Tipo, aa.Tipo) || !String.Equals(datos[i].Url, aa.Url))
+                        || !String.Equals(datos[i].Pais, aa.Pais) || !datos[i].Player.Equals(aa.Player) || !String.Equals(datos[i].Tipo, aa.Tipo) || !String.Equals(datos[i].Url, aa.Url))
                     {
                         try
                         {
@@ -1917,42 +1916,42 @@ namespace tvonlineuniv
                 }
                 else
                 {
-                    String urll = null;
-                    String imagenn = null;
-                    String urlll = null;
+                    String imagen = null;
+                    String urlLogo = null;
+                    String urlCanal = null;
                     if (datos[i].RelatedMaterial != null && datos[i].RelatedMaterial.MediaLocator != null
                         && datos[i].RelatedMaterial.MediaLocator.MediaUri != null && datos[i].RelatedMaterial.MediaLocator.MediaUri.Text != null)
                     {
-                        urll = datos[i].RelatedMaterial.MediaLocator.MediaUri.Text;
-                        imagenn = datos[i].RelatedMaterial.MediaLocator.MediaUri.Text;
+                        imagen = datos[i].RelatedMaterial.MediaLocator.MediaUri.Text;
+                        urlLogo = datos[i].RelatedMaterial.MediaLocator.MediaUri.Text;
                     }else
                     {
-                        urll = "/logos/privadas.png";
-                        imagenn = "";
+                        imagen = "/logos/privadas.png";
+                        urlLogo = "";
                     }
                     if (datos[i].ServiceInstance != null && datos[i].ServiceInstance.DASHDeliveryParameters != null
                         && datos[i].ServiceInstance.DASHDeliveryParameters.UriBasedLocation != null && datos[i].ServiceInstance.DASHDeliveryParameters.UriBasedLocation.URI != null)
                     {
-                        urlll = datos[i].ServiceInstance.DASHDeliveryParameters.UriBasedLocation.URI;
+                        urlCanal = datos[i].ServiceInstance.DASHDeliveryParameters.UriBasedLocation.URI;
                     }else
                     {
-                        urlll = "";
+                        urlCanal = "";
                     }
                     // The row is rewritten when the name differs, when the URL differs, or when
                     // the image path matches but the logo URL changed.
-                    if (!(datos[i].ServiceName.Equals(aa.Nombre)) || (urll.Equals(aa.Imagen) && !imagenn.Equals(aa.UrlLogo) || !urlll.Equals(aa.Url)))
+                    if (!(datos[i].ServiceName.Equals(aa.Nombre)) || (imagen.Equals(aa.Imagen) && !urlLogo.Equals(aa.UrlLogo) || !urlCanal.Equals(aa.Url)))
                     {
                         try
                         {
                            
-                            aa.Url = urlll;
-                            if (!aa.UrlLogo.Equals(imagenn))
+                            aa.Url = urlCanal;
+                            if (!aa.UrlLogo.Equals(urlLogo))
                             {
-                                aa.Imagen = urll;
-                                aa.UrlLogo = imagenn;
-                                urlLogos.Add(imagenn);
+                                aa.Imagen = imagen;
+                                aa.UrlLogo = urlLogo;
+                                urlLogos.Add(urlLogo);
                             }
-                            aa.Url = urlll;
+                            aa.Url = urlCanal;
                             await db.UpdateAsync(aa).ConfigureAwait(false);
                         }
                         catch (Exception e) { }
