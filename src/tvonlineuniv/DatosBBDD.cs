@@ -490,14 +490,14 @@ namespace tvonlineuniv
                 Dictionary<int, int> adaptacion = new Dictionary<int, int>();
                 foreach (var element in listas)
                 {
-                    Listas can = new Listas();
-                    can.ID = Convert.ToInt32(element.Element("id").Value.ToString());
-                    can.Nombre =element.Element("nombre").Value.ToString();
-                    can.Url = element.Element("url").Value.ToString();
+                    Listas lista = new Listas();
+                    lista.ID = Convert.ToInt32(element.Element("id").Value.ToString());
+                    lista.Nombre =element.Element("nombre").Value.ToString();
+                    lista.Url = element.Element("url").Value.ToString();
                     // This maps the new 1-based position of each list to the ID it had on the
                     // server. Example: lists with IDs 7 and 12 give {1→7, 2→12}.
-                    adaptacion.Add(adaptacion.Count+1, can.ID);                    
-                    await db.InsertAsync(can).ConfigureAwait(false);
+                    adaptacion.Add(adaptacion.Count+1, lista.ID);                    
+                    await db.InsertAsync(lista).ConfigureAwait(false);
                 }
                 // Channels are renumbered to the 1-based list positions. If a new position equals
                 // another list's old ID that has not been processed yet, channels can be moved
@@ -517,10 +517,10 @@ namespace tvonlineuniv
                          select xml2;
                 foreach (var element in epgitems)
                 {
-                    EPGExterno can = new EPGExterno();
-                    can.Name = element.Element("nombre").Value.ToString();
-                    can.Url = element.Element("url").Value.ToString();
-                    await dbepg.InsertAsync(can).ConfigureAwait(false);
+                    EPGExterno epgExterno = new EPGExterno();
+                    epgExterno.Name = element.Element("nombre").Value.ToString();
+                    epgExterno.Url = element.Element("url").Value.ToString();
+                    await dbepg.InsertAsync(epgExterno).ConfigureAwait(false);
                 }
                 try
                 {
@@ -658,12 +658,12 @@ namespace tvonlineuniv
         {
             try
             {
-                XmlDocument EPG1 = new XmlDocument();
+                XmlDocument doc = new XmlDocument();
                 
                 string datos = await this.findDevices();
                 
-                EPG1.LoadXml(datos);
-                XmlNodeList devices = EPG1.GetElementsByTagName("device");
+                doc.LoadXml(datos);
+                XmlNodeList devices = doc.GetElementsByTagName("device");
                 List<DevicesForWeb> lista = new List<DevicesForWeb>();
                 foreach (XmlElement dv in devices)
                 {
@@ -2258,9 +2258,9 @@ namespace tvonlineuniv
                 doc.LoadXml(datos);
                 // Only canalprivada entries under the first <privadas> element are read. A missing
                 // element throws, and the method returns null.
-                XmlNodeList canalpublica = doc.GetElementsByTagName("privadas")[0].SelectNodes("canalprivada");
-                List<CanList> listaa = new List<CanList>();
-                foreach (XmlElement aa in canalpublica)
+                XmlNodeList canalesPrivados = doc.GetElementsByTagName("privadas")[0].SelectNodes("canalprivada");
+                List<CanList> lista = new List<CanList>();
+                foreach (XmlElement aa in canalesPrivados)
                 {
                     CanList can = new CanList();
                     can.Alias = aa.GetElementsByTagName("alias")[0].InnerText;
@@ -2318,10 +2318,10 @@ namespace tvonlineuniv
                     {
                         can.EPG = "null";
                     }
-                    listaa.Add(can);
+                    lista.Add(can);
 
                 }
-                return listaa;
+                return lista;
             }
             catch (Exception e)
             {

@@ -7,7 +7,7 @@ namespace Xamarin.DataModel {
 	class ParseW3u
 	{
 		List<M3U> list = new List<M3U>();
-		List<string[]> lisStri = new List<string[]>();
+		List<string[]> imagenes = new List<string[]>();
 		public void readAll(JObject json){
 			try {
 				String cat = json ["name"].ToString ();
@@ -38,7 +38,7 @@ namespace Xamarin.DataModel {
 								// Filled in step with list, so index i of both lists describes the
 								// same channel.
 								String[] canal = { item.getTitulo (), i ["image"].ToString () };
-								lisStri.Add (canal);
+								imagenes.Add (canal);
 								list.Add (item);
 							}
 						} else {

@@ -8,10 +8,10 @@ namespace Xamarin.DataModel
 		private string pregunta;
 		private string respuesta;
 
-		public Preguntas(string p1,string p2)
+		public Preguntas(string pregunta,string respuesta)
         {
-			pregunta = p1;
-			respuesta = p2;
+			this.pregunta = pregunta;
+			this.respuesta = respuesta;
 
 		}
 

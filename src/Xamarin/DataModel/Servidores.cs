@@ -3,21 +3,21 @@ using SQLite;
 namespace Xamarin.DataModel
 {
 	/// <summary>
-	/// Plain in-memory server entry; Preferencia is kept in the field named id.
+	/// Plain in-memory server entry.
 	/// </summary>
 	class servidores
 	{
-		private string titulo;
-		private int id;
+		private string nombre;
+		private int preferencia;
 		public string Nombre
 		{
-			get { return titulo; }
-			set { titulo = value; }
+			get { return nombre; }
+			set { nombre = value; }
 		}
 		public int Preferencia
 		{
-			get { return id; }
-			set { id = value; }
+			get { return preferencia; }
+			set { preferencia = value; }
 		}
 	}
 	/// <summary>
