@@ -214,8 +214,7 @@ namespace tvonlineuniv
                     return null;
 
                 }
-                string res = await response.Content.ReadAsStringAsync();
-                return res;
+                return await response.Content.ReadAsStringAsync();
             }
             catch (Exception e)
             {
@@ -240,16 +239,15 @@ namespace tvonlineuniv
             else
             {
                 SQLiteAsyncConnection db_aux = null;
-                String BBDD = ("canales.sqlite");
                 try
                 {
-                    db_aux = this.GetConnection(BBDD);
+                    db_aux = this.GetConnection("canales.sqlite");
                 }
                 catch (Exception e)
                 {
 
                 }
-                this._getdb = (db_aux);
+                this._getdb = db_aux;
                 return db_aux;
             }
             
@@ -611,16 +609,14 @@ namespace tvonlineuniv
         {
             SQLiteAsyncConnection db = this.getDb();
             await db.CreateTableAsync<CanList>().ConfigureAwait(false);
-            var Lista_canales = await db.QueryAsync<CanList>("select * from CanList order by ID asc").ConfigureAwait(false);
-            return Lista_canales;
+            return await db.QueryAsync<CanList>("select * from CanList order by ID asc").ConfigureAwait(false);
         }
 
         public async Task<List<CanList>> getCanListasSearch(String name)
         {
             SQLiteAsyncConnection db = this.getDb();
             await db.CreateTableAsync<CanList>().ConfigureAwait(false);
-            var Lista_canales = await db.QueryAsync<CanList>("select * from CanList WHERE Alias LIKE ? OR Categoria LIKE ? OR Pais LIKE ? order by ID asc", "%" + name + "%", "%" + name + "%", "%" + name + "%").ConfigureAwait(false);
-            return Lista_canales;
+            return await db.QueryAsync<CanList>("select * from CanList WHERE Alias LIKE ? OR Categoria LIKE ? OR Pais LIKE ? order by ID asc", "%" + name + "%", "%" + name + "%", "%" + name + "%").ConfigureAwait(false);
         }
 
         public String Base64Decode(String base64EncodedData)
@@ -859,10 +855,9 @@ namespace tvonlineuniv
         public SQLiteAsyncConnection getDbEPG()
         {
             SQLiteAsyncConnection db_aux = null;
-            String BBDD = ("EPG.sqlite");
             try
             {
-                db_aux = this.GetConnection(BBDD);
+                db_aux = this.GetConnection("EPG.sqlite");
             }
             catch (Exception e)
             {
@@ -2125,8 +2120,7 @@ namespace tvonlineuniv
         {
            SQLiteAsyncConnection db = this.getDb();
             await db.CreateTableAsync<Listas>().ConfigureAwait(false);
-            List<Listas> canales = await db.QueryAsync<Listas>("select * from Listas order by ID asc").ConfigureAwait(false);
-            return canales;
+            return await db.QueryAsync<Listas>("select * from Listas order by ID asc").ConfigureAwait(false);
         }
         public async Task InicializarApp()
         {
@@ -2208,8 +2202,7 @@ namespace tvonlineuniv
         {
             // Builds an image request through the server. The logo name goes into the Q parameter
             // without URL encoding.
-            String ruta = urlservidor.Replace("http:", "https:") + "&Q=" + urlimagen + "&Q3=IMAGE_SERVICE_KEY_PLACEHOLDER";
-            return ruta;
+            return urlservidor.Replace("http:", "https:") + "&Q=" + urlimagen + "&Q3=IMAGE_SERVICE_KEY_PLACEHOLDER";
         }
 
         public async Task PeticionesImageners2(String urlimagen, String urlservidor, SQLiteAsyncConnection db)
@@ -2339,14 +2332,12 @@ namespace tvonlineuniv
                 var regex = new Regex("tvg-logo=\"([^\"]*)\"");
                 if (regex.IsMatch(line))
                 {
-                    var aaa = regex.Matches(line);
-                    return aaa[0].Groups[1].Value;
+                    return regex.Matches(line)[0].Groups[1].Value;
                 }
                 var regex2 = new Regex("logo=\"([^\"]*)\"");
                 if (regex2.IsMatch(line))
                 {
-                    var aaa = regex2.Matches(line);
-                    return aaa[0].Groups[1].Value;
+                    return regex2.Matches(line)[0].Groups[1].Value;
                 }
             }
             catch (Exception e)
@@ -2365,8 +2356,7 @@ namespace tvonlineuniv
                 var regex = new Regex("group-title=\"([^\"]*)\"");
                 if (regex.IsMatch(line))
                 {
-                    var aaa = regex.Matches(line);
-                    a.setCategoria(aaa[0].Groups[1].Value);
+                    a.setCategoria(regex.Matches(line)[0].Groups[1].Value);
                 }
                 else
                 {
@@ -2374,8 +2364,7 @@ namespace tvonlineuniv
                     var regex2 = new Regex("tvg-name=\"([^\"]*)\"");
                     if (regex2.IsMatch(line))
                     {
-                        var aaa = regex2.Matches(line);
-                        a.setCategoria(aaa[0].Groups[1].Value);
+                        a.setCategoria(regex2.Matches(line)[0].Groups[1].Value);
                     }
 
                 }
@@ -2429,14 +2418,12 @@ namespace tvonlineuniv
                     foreach (Servidores s in lista_servidores)
                     {
                         var peticion = new Uri(s.Nombre.Replace("http", "https") + "?v=" + this.getVersion());
-                        String webb = "";
                         XmlDocument doc = new XmlDocument();
                         try
                         {
                             // The list name is posted to the servers in preference order. The
                             // first response that parses as XML supplies the metadata.
-                            webb = await Utilidades.WebPost(lista.Nombre, peticion);
-                            doc.LoadXml(webb);
+                            doc.LoadXml(await Utilidades.WebPost(lista.Nombre, peticion));
                             datosFromServer = Datos(doc);
                             break;
                         }
@@ -2828,8 +2815,7 @@ namespace tvonlineuniv
                 await db.CreateTableAsync<LogoPaquete>().ConfigureAwait(false);
                 // Distinct pack IDs are read into the filter type. Its columns must match
                 // IDPaquete.
-                String sqlq = "Select distinct IDPaquete from LogoPaquete";
-                return await db.QueryAsync<LogoPaqueteFiltro>(sqlq).ConfigureAwait(false);
+                return await db.QueryAsync<LogoPaqueteFiltro>("Select distinct IDPaquete from LogoPaquete").ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -2843,8 +2829,7 @@ namespace tvonlineuniv
             {
                 SQLiteAsyncConnection db = this.getDb();
                 await db.CreateTableAsync<LogoPaquete>().ConfigureAwait(false);
-                String sqlq = "Select * from LogoPaquete where IDPaquete = ?";
-                return await db.QueryAsync<LogoPaquete>(sqlq, id).ConfigureAwait(false);
+                return await db.QueryAsync<LogoPaquete>("Select * from LogoPaquete where IDPaquete = ?", id).ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -2946,8 +2931,7 @@ namespace tvonlineuniv
                 SQLiteAsyncConnection db = this.getDb();
                 await db.CreateTableAsync<LogoPaquete>().ConfigureAwait(false);
                 // Icons not yet uploaded are those with isOnedrive equal to 0.
-                String sqlq = "Select * from LogoPaquete where IDPaquete = ? AND isOnedrive = 0";
-                return await db.QueryAsync<LogoPaquete>(sqlq, id).ConfigureAwait(false);
+                return await db.QueryAsync<LogoPaquete>("Select * from LogoPaquete where IDPaquete = ? AND isOnedrive = 0", id).ConfigureAwait(false);
             }
             catch (Exception e)
             {
@@ -3096,8 +3080,7 @@ namespace tvonlineuniv
         {
             SQLiteAsyncConnection db = this.getDb();
             await db.CreateTableAsync<CanListRecently>().ConfigureAwait(false);
-            List<CanListRecently> canales = await db.QueryAsync<CanListRecently>("select * from CanListRecently order by Tiempo desc").ConfigureAwait(false);
-            return canales;
+            return await db.QueryAsync<CanListRecently>("select * from CanListRecently order by Tiempo desc").ConfigureAwait(false);
         }
 
         public async Task updateRecientes(CanList item)
