@@ -277,21 +277,21 @@ namespace tvonlineuniv
 
                 foreach (var element in publicas)
                 {
-                    String nombre = element.Element("nombre").Value.ToString();
-                    String id = element.Element("id").Value.ToString();
-                    String visibilidad = element.Element("visibilidad").Value.ToString();
+                    String nombre = element.Element("nombre").Value;
+                    String id = element.Element("id").Value;
+                    String visibilidad = element.Element("visibilidad").Value;
                     String pais = "Unknown";
                     Boolean fav = false;
                     try
                     {
-                        pais = element.Element("pais").Value.ToString();
+                        pais = element.Element("pais").Value;
                     }catch(Exception e)
                     {
 
                     }
                     try
                     {
-                        fav = Convert.ToBoolean(element.Element("fav").Value.ToString());
+                        fav = Convert.ToBoolean(element.Element("fav").Value);
                     }catch (Exception e)
                     {
 
@@ -329,7 +329,7 @@ namespace tvonlineuniv
                     String url = "";
                     try
                     {
-                        categoria = element.Element("categoria").Value.ToString();
+                        categoria = element.Element("categoria").Value;
                     }
                     catch (Exception e)
                     {
@@ -337,7 +337,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        imagen = element.Element("imagen").Value.ToString();
+                        imagen = element.Element("imagen").Value;
                     }
                     catch (Exception e)
                     {
@@ -345,7 +345,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        tipo = element.Element("tipo").Value.ToString();
+                        tipo = element.Element("tipo").Value;
                     }
                     catch (Exception e)
                     {
@@ -353,7 +353,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        datosX = element.Element("datos").Value.ToString();
+                        datosX = element.Element("datos").Value;
                     }
                     catch (Exception e)
                     {
@@ -361,7 +361,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        epg = element.Element("epg").Value.ToString();
+                        epg = element.Element("epg").Value;
                     }
                     catch (Exception e)
                     {
@@ -370,7 +370,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        url = element.Element("url").Value.ToString();
+                        url = element.Element("url").Value;
                     }
                     catch (Exception e)
                     {
@@ -410,16 +410,16 @@ namespace tvonlineuniv
                     CanList can = new CanList();
                     // These private-channel fields are required. A missing tag throws out of the
                     // whole import, which then returns false.
-                    can.Alias = element.Element("alias").Value.ToString();
-                    can.ID = Convert.ToInt32(element.Element("id").Value.ToString());
-                    can.IDLista = Convert.ToInt32(element.Element("idlista").Value.ToString());
-                    can.Nombre = element.Element("nombre").Value.ToString();
-                    can.Url = element.Element("url").Value.ToString();
-                    can.Visibilidad = Convert.ToBoolean(element.Element("visibilidad").Value.ToString());
+                    can.Alias = element.Element("alias").Value;
+                    can.ID = Convert.ToInt32(element.Element("id").Value);
+                    can.IDLista = Convert.ToInt32(element.Element("idlista").Value);
+                    can.Nombre = element.Element("nombre").Value;
+                    can.Url = element.Element("url").Value;
+                    can.Visibilidad = Convert.ToBoolean(element.Element("visibilidad").Value);
                     can.Public = false;
                     try
                     {
-                        can.Categoria = element.Element("categoria").Value.ToString();
+                        can.Categoria = element.Element("categoria").Value;
                     }
                     catch (Exception e)
                     {
@@ -427,7 +427,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        can.Favorito = Convert.ToBoolean(element.Element("fav").Value.ToString());
+                        can.Favorito = Convert.ToBoolean(element.Element("fav").Value);
                     }
                     catch (Exception e)
                     {
@@ -435,14 +435,14 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        can.Imagen = element.Element("imagen").Value.ToString();
+                        can.Imagen = element.Element("imagen").Value;
                     }
                     catch (Exception e){
                         can.Imagen = "";
                     }
                     try
                     {
-                        can.Pais = element.Element("pais").Value.ToString();
+                        can.Pais = element.Element("pais").Value;
                     }
                     catch (Exception e)
                     {
@@ -450,7 +450,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        can.Tipo = element.Element("tipo").Value.ToString();
+                        can.Tipo = element.Element("tipo").Value;
                     }
                     catch (Exception e)
                     {
@@ -458,7 +458,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        can.Datos = element.Element("datos").Value.ToString();
+                        can.Datos = element.Element("datos").Value;
                     }
                     catch (Exception e)
                     {
@@ -466,7 +466,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        can.EPG = element.Element("epg").Value.ToString();
+                        can.EPG = element.Element("epg").Value;
                     }
                     catch (Exception e)
                     {
@@ -489,9 +489,9 @@ namespace tvonlineuniv
                 foreach (var element in listas)
                 {
                     Listas lista = new Listas();
-                    lista.ID = Convert.ToInt32(element.Element("id").Value.ToString());
-                    lista.Nombre =element.Element("nombre").Value.ToString();
-                    lista.Url = element.Element("url").Value.ToString();
+                    lista.ID = Convert.ToInt32(element.Element("id").Value);
+                    lista.Nombre =element.Element("nombre").Value;
+                    lista.Url = element.Element("url").Value;
                     // This maps the new 1-based position of each list to the ID it had on the
                     // server. Example: lists with IDs 7 and 12 give {1→7, 2→12}.
                     adaptacion.Add(adaptacion.Count+1, lista.ID);                    
@@ -516,8 +516,8 @@ namespace tvonlineuniv
                 foreach (var element in epgitems)
                 {
                     EPGExterno epgExterno = new EPGExterno();
-                    epgExterno.Name = element.Element("nombre").Value.ToString();
-                    epgExterno.Url = element.Element("url").Value.ToString();
+                    epgExterno.Name = element.Element("nombre").Value;
+                    epgExterno.Url = element.Element("url").Value;
                     await dbepg.InsertAsync(epgExterno).ConfigureAwait(false);
                 }
                 try
@@ -531,7 +531,7 @@ namespace tvonlineuniv
                     List<String> listaPaisesActivo = new List<string>();
                     foreach (var element in paises)
                     {
-                        String nombrePais = element.Element("pais").Value.ToString();
+                        String nombrePais = element.Element("pais").Value;
                         listaPaisesActivo.Add(nombrePais);
                         bool isExist = false;
                         foreach (var pais in Lista_paises)
@@ -666,12 +666,12 @@ namespace tvonlineuniv
                     try
                     {
                         DevicesForWeb device = new DevicesForWeb();
-                        device.Name = dv.SelectSingleNode("name").InnerText.ToString();
-                        device.Ip = dv.SelectSingleNode("ip").InnerText.ToString();
-                        device.Code = dv.SelectSingleNode("code").InnerText.ToString();
+                        device.Name = dv.SelectSingleNode("name").InnerText;
+                        device.Ip = dv.SelectSingleNode("ip").InnerText;
+                        device.Code = dv.SelectSingleNode("code").InnerText;
                         // A device whose fields are missing or whose date will not parse is
                         // skipped, and the rest are kept.
-                        device.LastDate = long.Parse(dv.SelectSingleNode("lastDate").InnerText.ToString());
+                        device.LastDate = long.Parse(dv.SelectSingleNode("lastDate").InnerText);
                         lista.Add(device);
                     }
                     catch (Exception e)
@@ -950,7 +950,7 @@ namespace tvonlineuniv
         {
             // Index 0 assumes version_movil is present. If it is missing, this throws and the
             // caller treats this server as failed.
-            Estadisticas.NuevaVersion(xml.GetElementsByTagName("version_movil")[0].InnerText, versionapp.ToString());// Estadisticas de nueva versión
+            Estadisticas.NuevaVersion(xml.GetElementsByTagName("version_movil")[0].InnerText, versionapp);// Estadisticas de nueva versión
             XmlNodeList Servidor = xml.GetElementsByTagName("servidor");// Actualizar lista de servidores
             if(Servidor.Count == 0)
             {
@@ -974,7 +974,7 @@ namespace tvonlineuniv
                     // A differing name or preference at any position, or a different count, makes
                     // the whole table get rebuilt. Preference is always the 1-based position in
                     // the XML.
-                    if (!Lista_servidores[i].Nombre.Equals(nombre[i].InnerText.ToString()) || Lista_servidores[i].Preferencia != (i+1))
+                    if (!Lista_servidores[i].Nombre.Equals(nombre[i].InnerText) || Lista_servidores[i].Preferencia != (i+1))
                     {
                         needDelete = true;
                     }
@@ -998,7 +998,7 @@ namespace tvonlineuniv
                 for(int i = 0; i < Servidor.Count; i++)
                 {
                     Servidores servi = new Servidores();
-                    servi.Nombre = nombre[i].InnerText.ToString();
+                    servi.Nombre = nombre[i].InnerText;
                     servi.Preferencia = i + 1;
                     try
                     {
@@ -1016,11 +1016,11 @@ namespace tvonlineuniv
                 // it to null.
                 if (Estadisticas.leerServerEPG() == null)
                 {
-                    Estadisticas.updateServerEPG(ServerEPG[0].InnerText.ToString());
+                    Estadisticas.updateServerEPG(ServerEPG[0].InnerText);
                 }
-                else if (!(Estadisticas.leerServerEPG().Equals(ServerEPG[0].InnerText.ToString())))
+                else if (!(Estadisticas.leerServerEPG().Equals(ServerEPG[0].InnerText)))
                 {
-                    Estadisticas.updateServerEPG(ServerEPG[0].InnerText.ToString());
+                    Estadisticas.updateServerEPG(ServerEPG[0].InnerText);
                 }
             }
             else
@@ -1031,7 +1031,7 @@ namespace tvonlineuniv
             XmlNodeList epgaccess = xml.GetElementsByTagName("epgaccess");
             if (epgaccess.Count > 0)
             {
-                if (epgaccess[0].InnerText.ToString().Equals("1"))
+                if (epgaccess[0].InnerText.Equals("1"))
                 {
                     if (!Estadisticas.getEPGAccess())
                     {
@@ -1062,7 +1062,7 @@ namespace tvonlineuniv
                 {
                     // An unparsable day count falls back to 20, and an absent tag falls back to
                     // 15.
-                    var dia = Int32.Parse(notificacionesepg[0].InnerText.ToString());
+                    var dia = Int32.Parse(notificacionesepg[0].InnerText);
                     if (dia != Estadisticas.leerContAvisoEPGdias())
                     {
                         Estadisticas.updateContAvisoEPGdias(dia);
@@ -1092,7 +1092,7 @@ namespace tvonlineuniv
                 Paises aa = null;
                 for(int a = 0; a < lista_Paises.Count; a++)
                 {
-                    if (pais[i].InnerText.ToString().Equals(lista_Paises[a].Pais))
+                    if (pais[i].InnerText.Equals(lista_Paises[a].Pais))
                     {
                         aa = lista_Paises[a];
                         break;
@@ -1101,8 +1101,8 @@ namespace tvonlineuniv
                 if (aa == null)
                 {
                     aa = new Paises();
-                    aa.Pais = pais[i].InnerText.ToString();
-                    aa.UrlLogo = paislogo[i].InnerText.ToString();
+                    aa.Pais = pais[i].InnerText;
+                    aa.UrlLogo = paislogo[i].InnerText;
                     aa.Logo = this.PeticionesImageners2(aa.UrlLogo, urlservidorImagen);
                     // Countries first seen from the server start hidden. Only countries the user
                     // enables are sent back with the next request.
@@ -1110,9 +1110,9 @@ namespace tvonlineuniv
                     listaSubirPais.Add(aa);
                 }else
                 {
-                    if (!aa.UrlLogo.Equals(paislogo[i].InnerText.ToString()))
+                    if (!aa.UrlLogo.Equals(paislogo[i].InnerText))
                     {
-                        aa.UrlLogo = paislogo[i].InnerText.ToString();
+                        aa.UrlLogo = paislogo[i].InnerText;
                         aa.Logo = this.PeticionesImageners2(aa.UrlLogo, urlservidorImagen);
                         try
                         {
@@ -1146,7 +1146,7 @@ namespace tvonlineuniv
                 Paises aa = null;
                 for (int a = 0; a < pais.Count; a++)
                 {
-                    if (lista_Paises[i].Pais.ToString().Equals(pais[a].InnerText.ToString()))
+                    if (lista_Paises[i].Pais.Equals(pais[a].InnerText))
                     {
                         aa = lista_Paises[i];
                         break;
@@ -1180,7 +1180,7 @@ namespace tvonlineuniv
                 {
                     // An EPG entry matches on the pair of channel and country. Only pairs not yet
                     // stored are added, each with a fresh GUID id.
-                    if (EPGCanal[i].InnerText.ToString().Equals(lista_EPGListado[a].Canal) && EPGPais[i].InnerText.ToString().Equals(lista_EPGListado[a].Pais))
+                    if (EPGCanal[i].InnerText.Equals(lista_EPGListado[a].Canal) && EPGPais[i].InnerText.Equals(lista_EPGListado[a].Pais))
                     {
                         aa = lista_EPGListado[a];
                         break;
@@ -1189,8 +1189,8 @@ namespace tvonlineuniv
                 if (aa == null)
                 {
                     aa = new EPGListado();
-                    aa.Pais = EPGPais[i].InnerText.ToString();
-                    aa.Canal = EPGCanal[i].InnerText.ToString();
+                    aa.Pais = EPGPais[i].InnerText;
+                    aa.Canal = EPGCanal[i].InnerText;
                     aa.id = Guid.NewGuid().ToString();
                     listaSubirEPGListado.Add(aa);
                 }
@@ -1210,7 +1210,7 @@ namespace tvonlineuniv
                 {
                     // Stale EPG rows are found by country alone. A row survives as long as its
                     // country still appears, even if its channel is gone.
-                    if (lista_EPGListado[i].Pais.ToString().Equals(EPGPais[a].InnerText.ToString()))
+                    if (lista_EPGListado[i].Pais.Equals(EPGPais[a].InnerText))
                     {
                         aa = lista_EPGListado[i];
                         break;
@@ -1257,7 +1257,7 @@ namespace tvonlineuniv
                     CanList aa = null;
                     for (int a = 0; a < Lista_canales.Count; a++)
                     {
-                        if (titulo[i].InnerText.ToString().Equals(Lista_canales[a].Nombre))
+                        if (titulo[i].InnerText.Equals(Lista_canales[a].Nombre))
                         {
                             aa = Lista_canales[a];
                             if(aa.Datos == null)
@@ -1277,19 +1277,19 @@ namespace tvonlineuniv
                     if (aa == null)
                     {
                         aa = new CanList();
-                        aa.Nombre = titulo[i].InnerText.ToString();
+                        aa.Nombre = titulo[i].InnerText;
                         aa.Alias = aa.Nombre;
-                        aa.Url = url[i].InnerText.ToString();
+                        aa.Url = url[i].InnerText;
                         // Channel addresses arrive Base64-encoded in the server XML. Every
                         // comparison below decodes them before comparing with the stored Url.
                         aa.Url = this.Base64Decode(aa.Url);
-                        aa.UrlLogo = logo[i].InnerText.ToString();
-                        aa.EPG = epg[i].InnerText.ToString();
-                        aa.Pais = catpais[i].InnerText.ToString();
-                        aa.Player = Int16.Parse(player[i].InnerText.ToString());
-                        aa.Datos = datosExtra[i].InnerText.ToString();
-                        aa.Categoria = cat[i].InnerText.ToString();
-                        aa.Tipo = tipo[i].InnerText.ToString();
+                        aa.UrlLogo = logo[i].InnerText;
+                        aa.EPG = epg[i].InnerText;
+                        aa.Pais = catpais[i].InnerText;
+                        aa.Player = Int16.Parse(player[i].InnerText);
+                        aa.Datos = datosExtra[i].InnerText;
+                        aa.Categoria = cat[i].InnerText;
+                        aa.Tipo = tipo[i].InnerText;
                         aa.Imagen = aa.UrlLogo;
                         aa.Public = true;
                         aa.Imagen = aa.UrlLogo;
@@ -1342,7 +1342,7 @@ namespace tvonlineuniv
                         }
                         if (!logo[i].InnerText.Equals(aa.UrlLogo))
                         {
-                            aa.UrlLogo = logo[i].InnerText.ToString();
+                            aa.UrlLogo = logo[i].InnerText;
                             aa.Imagen = aa.UrlLogo;
                             taskLogos.Add(aa.UrlLogo);
                             try
@@ -1363,7 +1363,7 @@ namespace tvonlineuniv
                         {
                             try
                             {
-                                await db.QueryAsync<CanList>("update CanList set EPG=? where ID='" + aa.ID + "'", epg[i].InnerText.ToString()).ConfigureAwait(false);
+                                await db.QueryAsync<CanList>("update CanList set EPG=? where ID='" + aa.ID + "'", epg[i].InnerText).ConfigureAwait(false);
                             }
                             catch (Exception e) { }
                         }
@@ -1374,7 +1374,7 @@ namespace tvonlineuniv
                         {
                             try
                             {
-                                await db.QueryAsync<CanList>("update CanList set Player=? where ID='" + aa.ID + "'", player[i].InnerText.ToString()).ConfigureAwait(false);
+                                await db.QueryAsync<CanList>("update CanList set Player=? where ID='" + aa.ID + "'", player[i].InnerText).ConfigureAwait(false);
                             }
                             catch (Exception e) { }
                         }
@@ -1382,7 +1382,7 @@ namespace tvonlineuniv
                         {
                             try
                             {
-                                await db.QueryAsync<CanList>("update CanList set Pais=? where ID='" + aa.ID + "'", catpais[i].InnerText.ToString()).ConfigureAwait(false);
+                                await db.QueryAsync<CanList>("update CanList set Pais=? where ID='" + aa.ID + "'", catpais[i].InnerText).ConfigureAwait(false);
                             }
                             catch (Exception e) { }
                         }
@@ -1390,7 +1390,7 @@ namespace tvonlineuniv
                         {
                             try
                             {
-                                await db.QueryAsync<CanList>("update CanList set Datos=? where ID='" + aa.ID + "'", datosExtra[i].InnerText.ToString()).ConfigureAwait(false);
+                                await db.QueryAsync<CanList>("update CanList set Datos=? where ID='" + aa.ID + "'", datosExtra[i].InnerText).ConfigureAwait(false);
                             }
                             catch (Exception e) { }
                         }
@@ -1398,7 +1398,7 @@ namespace tvonlineuniv
                         {
                             try
                             {
-                                await db.QueryAsync<CanList>("update CanList set Categoria=? where ID='" + aa.ID + "'", cat[i].InnerText.ToString()).ConfigureAwait(false);
+                                await db.QueryAsync<CanList>("update CanList set Categoria=? where ID='" + aa.ID + "'", cat[i].InnerText).ConfigureAwait(false);
                             }
                             catch (Exception e) { }
                         }
@@ -1406,7 +1406,7 @@ namespace tvonlineuniv
                         {
                             try
                             {
-                                await db.QueryAsync<CanList>("update CanList set Tipo=? where ID='" + aa.ID + "'", tipo[i].InnerText.ToString()).ConfigureAwait(false);
+                                await db.QueryAsync<CanList>("update CanList set Tipo=? where ID='" + aa.ID + "'", tipo[i].InnerText).ConfigureAwait(false);
                             }
                             catch (Exception e) { }
                         }
@@ -1627,7 +1627,7 @@ namespace tvonlineuniv
                 CanList aa = null;
                 for (int a = 0; a < Lista_canales.Count; a++)
                 {
-                    if (titulo[i].InnerText.ToString().Equals(Lista_canales[a].Nombre))
+                    if (titulo[i].InnerText.Equals(Lista_canales[a].Nombre))
                     {
                         aa = Lista_canales[a];
                         break;
@@ -1636,10 +1636,10 @@ namespace tvonlineuniv
                 if (aa == null)
                 {
                     aa = new CanList();
-                    aa.Nombre = titulo[i].InnerText.ToString();
-                    aa.Alias = titulo[i].InnerText.ToString();
+                    aa.Nombre = titulo[i].InnerText;
+                    aa.Alias = titulo[i].InnerText;
                     aa.Visibilidad = true;
-                    aa.Url = url[i].InnerText.ToString();
+                    aa.Url = url[i].InnerText;
                     aa.IDLista = idlista;
                     aa.Categoria = "Private";
                     aa.Imagen = "/logos/privadas.png";
@@ -1651,11 +1651,11 @@ namespace tvonlineuniv
                 } else
                 {
                     // Rows reach here by a name match; the URL is updated when it differs.
-                    if (!url[i].InnerText.ToString().Equals(aa.Url))
+                    if (!url[i].InnerText.Equals(aa.Url))
                     {
                         try
                         {
-                            await db.QueryAsync<CanList>("update CanList set Url=? where ID='" + aa.ID + "'", url[i].InnerText.ToString()).ConfigureAwait(false);
+                            await db.QueryAsync<CanList>("update CanList set Url=? where ID='" + aa.ID + "'", url[i].InnerText).ConfigureAwait(false);
                         }
                         catch (Exception e) { }
                     }
@@ -2506,10 +2506,10 @@ namespace tvonlineuniv
                 for (int i = 0; i < canales.Count; i++)
                 {
                     canList can = new canList();
-                    can.Nombre = canales[i].SelectSingleNode("titulo").InnerText.ToString();
+                    can.Nombre = canales[i].SelectSingleNode("titulo").InnerText;
                     try
                     {
-                        can.EPG = canales[i].SelectSingleNode("epg").InnerText.ToString();
+                        can.EPG = canales[i].SelectSingleNode("epg").InnerText;
                     }
                     catch (Exception e)
                     {
@@ -2517,7 +2517,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        can.Imagen = canales[i].SelectSingleNode("logo").InnerText.ToString();
+                        can.Imagen = canales[i].SelectSingleNode("logo").InnerText;
                     }
                     catch (Exception e)
                     {
@@ -2525,7 +2525,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        can.Player = Convert.ToInt16(canales[i].SelectSingleNode("player").InnerText.ToString());
+                        can.Player = Convert.ToInt16(canales[i].SelectSingleNode("player").InnerText);
                     }
                     catch (Exception e)
                     {
@@ -2533,7 +2533,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        can.Datos = canales[i].SelectSingleNode("datos").InnerText.ToString();
+                        can.Datos = canales[i].SelectSingleNode("datos").InnerText;
                     }
                     catch (Exception e)
                     {
@@ -2541,7 +2541,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        can.Pais = canales[i].SelectSingleNode("catpais").InnerText.ToString();
+                        can.Pais = canales[i].SelectSingleNode("catpais").InnerText;
                     }
                     catch (Exception e)
                     {
@@ -2549,7 +2549,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        can.Categoria = canales[i].SelectSingleNode("cat").InnerText.ToString();
+                        can.Categoria = canales[i].SelectSingleNode("cat").InnerText;
                     }
                     catch (Exception e)
                     {
@@ -2557,7 +2557,7 @@ namespace tvonlineuniv
                     }
                     try
                     {
-                        can.Tipo = canales[i].SelectSingleNode("tipo").InnerText.ToString();
+                        can.Tipo = canales[i].SelectSingleNode("tipo").InnerText;
                     }
                     catch (Exception e)
                     {

@@ -31,7 +31,7 @@ namespace Xamarin.DataModel {
 						// pass their own name down as the category.
 						if (i ["stations"] == null) {
 							M3U item = new M3U ();
-							item.setCategoria (cat.ToString ().Replace("|","").Replace ("'", "").Replace ("´", "").Replace("#","").Replace("/", ""));
+							item.setCategoria (cat.Replace("|","").Replace ("'", "").Replace ("´", "").Replace("#","").Replace("/", ""));
 							item.setTitulo (i ["name"].ToString().Replace("|","").Replace ("'", "").Replace ("´", "").Replace("#","").Replace("/", ""));
 							item.seturl (i ["url"].ToString());
 							if (checkServer (item.getUrl())) {
