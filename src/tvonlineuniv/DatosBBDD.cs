@@ -396,7 +396,7 @@ namespace tvonlineuniv
                             Tipo = tipo,
                             Url = url,
                             UrlLogo = imagen
-                        });;
+                        });
                     }
                     
                 }
@@ -1292,7 +1292,6 @@ namespace tvonlineuniv
                         aa.Tipo = tipo[i].InnerText;
                         aa.Imagen = aa.UrlLogo;
                         aa.Public = true;
-                        aa.Imagen = aa.UrlLogo;
                         // A new public channel gets its ID from the count of still-unmatched
                         // stored channels plus j, the running row index. Matched rows are removed
                         // from Lista_canales as the loop goes, so the sum stays near the row's
@@ -1946,7 +1945,6 @@ namespace tvonlineuniv
                                 aa.UrlLogo = urlLogo;
                                 urlLogos.Add(urlLogo);
                             }
-                            aa.Url = urlCanal;
                             await db.UpdateAsync(aa).ConfigureAwait(false);
                         }
                         catch (Exception e) { }
@@ -2138,8 +2136,6 @@ namespace tvonlineuniv
             await db.CreateTableAsync<Paises>().ConfigureAwait(false);
 
             await db.CreateTableAsync<CanList>().ConfigureAwait(false);
-
-            await db.CreateTableAsync<Paises>();
             
             // The EPG days are set to 2 on first start, together with the seeded servers.
             Estadisticas.addDiasEPG(2);
