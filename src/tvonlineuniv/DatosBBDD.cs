@@ -272,7 +272,7 @@ namespace tvonlineuniv
                 await db.CreateTableAsync<CanList>().ConfigureAwait(false);
                 // The existing public rows are loaded first so that user data on them survives the
                 // table drop below.
-                List < CanList > lista3 = await db.QueryAsync<CanList>("select * from CanList Where Public==1 order by ID asc").ConfigureAwait(false);
+                List < CanList > publicasGuardadas = await db.QueryAsync<CanList>("select * from CanList Where Public==1 order by ID asc").ConfigureAwait(false);
                 List<CanList> lista_final = new List<CanList>();
 
                 foreach (var element in publicas)
@@ -297,22 +297,22 @@ namespace tvonlineuniv
 
                     }
                     Boolean isExists = false;
-                    for (int i = 0; i < lista3.Count; i++)
+                    for (int i = 0; i < publicasGuardadas.Count; i++)
                     {
-                        if (lista3[i].Public == true)
+                        if (publicasGuardadas[i].Public == true)
                         {
                             // The match is by channel name. The backup ID, visibility, country and
                             // favourite then overwrite the stored ones.
-                            if (lista3[i].Nombre.Equals(nombre))
+                            if (publicasGuardadas[i].Nombre.Equals(nombre))
                             {
-                                lista3[i].ID = Convert.ToInt32(id);
-                                lista3[i].Visibilidad = Convert.ToBoolean(visibilidad);
-                                lista3[i].Pais = pais;
-                                lista3[i].Favorito = fav;
+                                publicasGuardadas[i].ID = Convert.ToInt32(id);
+                                publicasGuardadas[i].Visibilidad = Convert.ToBoolean(visibilidad);
+                                publicasGuardadas[i].Pais = pais;
+                                publicasGuardadas[i].Favorito = fav;
                                 // A matched stored row is kept as is, apart from those four
                                 // fields. Category, URL and logo from the backup are parsed but
                                 // not applied to it.
-                                lista_final.Add(lista3[i]);
+                                lista_final.Add(publicasGuardadas[i]);
                                 isExists = true;
                                 break;
                             }
@@ -629,13 +629,13 @@ namespace tvonlineuniv
         {
             SQLiteAsyncConnection db = this.getDb();
             await db.CreateTableAsync<CanList>().ConfigureAwait(false);
-            List<CanList> lista3 = await db.QueryAsync<CanList>("select * from CanList order by ID asc").ConfigureAwait(false);
+            List<CanList> canales = await db.QueryAsync<CanList>("select * from CanList order by ID asc").ConfigureAwait(false);
             Boolean needReload = false;
-            for (int i = 0; i < lista3.Count; i++)
+            for (int i = 0; i < canales.Count; i++)
             {
-                if (lista3[i].ID != i + 1)
+                if (canales[i].ID != i + 1)
                 {
-                    lista3[i].ID = i + 1;
+                    canales[i].ID = i + 1;
                     if (!needReload)
                     {
                         needReload = true;
@@ -646,7 +646,7 @@ namespace tvonlineuniv
             {
                 await db.DropTableAsync<CanList>().ConfigureAwait(false);
                 await db.CreateTableAsync<CanList>().ConfigureAwait(false);
-                await db.InsertAllAsync(lista3);
+                await db.InsertAllAsync(canales);
             }
         }
 
@@ -1976,34 +1976,34 @@ namespace tvonlineuniv
         {
             List<String[]> listaEPG = new List<string[]>();
             List<M3U> lista = new List<M3U>();
-            string a = "";
+            string linea = "";
             // Lines before the header are ignored. A file without "#EXTM3U" or "#M3U" is not an
             // M3U list and throws.
-            while(a != null && (!a.Contains("#EXTM3U") && !a.Contains("#M3U")))
+            while(linea != null && (!linea.Contains("#EXTM3U") && !linea.Contains("#M3U")))
             {
-                a = await reader.ReadLineAsync();
+                linea = await reader.ReadLineAsync();
             }
-            if (a != null && (a.Contains("#EXTM3U") || a.Contains("#M3U")))
+            if (linea != null && (linea.Contains("#EXTM3U") || linea.Contains("#M3U")))
             {
                 
-                while ((a = await reader.ReadLineAsync()) != null)
+                while ((linea = await reader.ReadLineAsync()) != null)
                 {
-                    if (a == "")
+                    if (linea == "")
                     {
                         continue;
                     }
                     // Lines containing "##" are treated as comments.
-                    if (a.Contains("##"))
+                    if (linea.Contains("##"))
                     {
                         continue;
                     }
-                    if (a.Contains("#EXTINF:"))
+                    if (linea.Contains("#EXTINF:"))
                     {
-                        String[] datos4 = a.Split(',');
-                        M3U ex3 = new M3U();
+                        String[] partes = linea.Split(',');
+                        M3U entrada = new M3U();
                         // The title is taken after the last comma, so commas inside attributes do
                         // not break it. A title with a comma of its own is cut.
-                        String titulo = datos4[datos4.Length - 1];
+                        String titulo = partes[partes.Length - 1];
                         titulo = titulo.Replace("'", "").Replace("´", "");
                         // Titles of one character or less are dropped, along with their URL line,
                         // which then finds no pending entry.
@@ -2011,51 +2011,51 @@ namespace tvonlineuniv
                         {
                             continue;
                         }
-                        ex3.setTitulo(titulo);
-                        String logo = this.BuscarURLLogo(a);
+                        entrada.setTitulo(titulo);
+                        String logo = this.BuscarURLLogo(linea);
                         if (logo != null)
                         {
-                            ex3.setImagen(logo);
+                            entrada.setImagen(logo);
                         }
-                        this.getCategoriaM3U(ref ex3, a);
+                        this.getCategoriaM3U(ref entrada, linea);
                         // listaEPG collects raw lines but is never read after this.
-                        listaEPG.Add(new string[] {ex3.getTitulo(), a });
-                        this.cleanBadData(ref ex3);
+                        listaEPG.Add(new string[] {entrada.getTitulo(), linea });
+                        this.cleanBadData(ref entrada);
                         if (lista.Count != 0)
                         {
                             // An entry with no URL yet is replaced by the next #EXTINF. A URL line
                             // always attaches to the latest entry only.
                             if (lista[lista.Count - 1].getUrl().Equals(""))
                             {
-                                lista[lista.Count - 1] = ex3;
+                                lista[lista.Count - 1] = entrada;
                             }
                             else
                             {
-                                lista.Add(ex3);
+                                lista.Add(entrada);
                             }
                         }
                         else
                         {
-                            lista.Add(ex3);
+                            lista.Add(entrada);
                         }
                         continue;
                     }
-                    else if (!a.Contains("#EXTM3U") && !a.Contains("#M3U"))
+                    else if (!linea.Contains("#EXTM3U") && !linea.Contains("#M3U"))
                     {
                         try
                         {
                             // The text after "|" holds request headers as k=v pairs joined by "&".
                             // Example: "u|A=1&B=2" gives [{"k":"A","v":"1"},{"k":"B","v":"2"}].
-                            String[] datos4 = a.Split('|');
+                            String[] partes = linea.Split('|');
                             // Only the part before the first space is taken as the URL.
-                            String[] datos5 = datos4[0].Split(' ');
+                            String[] partesUrl = partes[0].Split(' ');
                             if (lista[lista.Count - 1].getUrl().Equals(""))
                             {
-                                lista[lista.Count - 1].seturl(datos5[0]);
-                                if (datos4.Length > 1)
+                                lista[lista.Count - 1].setUrl(partesUrl[0]);
+                                if (partes.Length > 1)
                                 {
                                     JArray headers_lista = new JArray();
-                                    foreach (string header in datos4[1].Split('&'))
+                                    foreach (string header in partes[1].Split('&'))
                                     {
                                         var kv = header.Split('=');
                                         JObject headers = new JObject();
@@ -3086,20 +3086,20 @@ namespace tvonlineuniv
                 SQLiteAsyncConnection db = this.getDb();
                 // Seconds since a fixed start point, shifted so the value fits in an int. A larger
                 // value means more recent.
-                int a = Convert.ToInt32(Utilidades.ToEpochTime(DateTime.Now) - 1612012011);
+                int tiempo = Convert.ToInt32(Utilidades.ToEpochTime(DateTime.Now) - 1612012011);
                 await db.CreateTableAsync<CanListRecently>().ConfigureAwait(false);
-                List<CanListRecently> lista3 = await db.QueryAsync<CanListRecently>("select * from CanListRecently order by Tiempo asc").ConfigureAwait(false);
-                foreach(CanListRecently a2 in lista3)
+                List<CanListRecently> recientes = await db.QueryAsync<CanListRecently>("select * from CanListRecently order by Tiempo asc").ConfigureAwait(false);
+                foreach(CanListRecently guardado in recientes)
                 {
                     // A channel seen before is matched by name, and only its time is refreshed.
-                    if (a2.Nombre.Equals(item.Nombre))
+                    if (guardado.Nombre.Equals(item.Nombre))
                     {
-                        a2.Tiempo = a;
-                        await db.UpdateAsync(a2);
+                        guardado.Tiempo = tiempo;
+                        await db.UpdateAsync(guardado);
                         return;
                     }
                 }
-                CanListRecently item2 = new CanListRecently()
+                CanListRecently nuevo = new CanListRecently()
                 {
                     Alias = item.Alias,
                     Categoria = item.Categoria,
@@ -3118,14 +3118,14 @@ namespace tvonlineuniv
                     UrlLogo = item.UrlLogo,
                     Visibilidad = item.Visibilidad
                 };
-                item2.Tiempo = a;
-                await db.InsertAsync(item2);
+                nuevo.Tiempo = tiempo;
+                await db.InsertAsync(nuevo);
                 // The list was read before the insert, ordered oldest first. When it already held
                 // 4 or more rows, the oldest one is deleted. Example: 4 rows, insert gives 5,
                 // delete leaves 4.
-                if(lista3.Count > 3)
+                if(recientes.Count > 3)
                 {
-                    await db.DeleteAsync(lista3[0]);
+                    await db.DeleteAsync(recientes[0]);
                 }
             }catch(Exception e) { }
             return;

@@ -16,7 +16,7 @@ namespace Xamarin.DataModel
 			this.titulo = titulo;
 		}
 
-		public void seturl(string url)
+		public void setUrl(string url)
 		{
 			this.url = url;
 		}

@@ -33,7 +33,7 @@ namespace Xamarin.DataModel {
 							M3U item = new M3U ();
 							item.setCategoria (cat.Replace("|","").Replace ("'", "").Replace ("´", "").Replace("#","").Replace("/", ""));
 							item.setTitulo (i ["name"].ToString().Replace("|","").Replace ("'", "").Replace ("´", "").Replace("#","").Replace("/", ""));
-							item.seturl (i ["url"].ToString());
+							item.setUrl (i ["url"].ToString());
 							if (checkServer (item.getUrl())) {
 								// Filled in step with list, so index i of both lists describes the
 								// same channel.
