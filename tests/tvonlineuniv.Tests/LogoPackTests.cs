@@ -36,7 +36,7 @@ namespace tvonlineuniv.Tests
         async Task<string[]> Names(string pack) => (await Datos.ReadFotosFromPack(pack)).Select(l => l.NameFile).Order().ToArray();
         async Task<string[]> Pending(string pack) => (await Datos.ReadFotosFromPackPendingUpload(pack)).Select(l => l.NameFile).Order().ToArray();
 
-        /// <summary>Job 13 offline: a zip's pictures and a picked file become icon files and rows that are listed, marked and deleted.</summary>
+        /// <summary>Offline, a zip's pictures and a picked file become icon files and rows that are listed, marked and deleted.</summary>
         [Fact]
         public async Task PacksAreImportedListedMarkedAndDeleted()
         {

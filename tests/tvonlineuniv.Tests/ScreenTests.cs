@@ -44,7 +44,7 @@ namespace tvonlineuniv.Tests
         static async Task Answer(string approve) =>
             Assert.True((await new HttpClient().GetAsync($"{Text(R.infoLoginURL)}?user_code={Text(R.infoLoginCode)}&approve={approve}")).IsSuccessStatusCode);
 
-        /// <summary>Job 1: the launcher activity is Login with its two buttons and the code box gone.</summary>
+        /// <summary>The launcher activity is Login with its two buttons and the code box gone.</summary>
         [Fact]
         public void LauncherShowsLoginScreen()
         {
@@ -54,7 +54,7 @@ namespace tvonlineuniv.Tests
             Assert.Equal(ViewStates.Gone, Box);
         }
 
-        /// <summary>Job 2: btAnonymous stores login and loginAnonymous and opens Syncing, leaving no Login behind.</summary>
+        /// <summary>The btAnonymous button stores login and loginAnonymous and opens Syncing, leaving no Login behind.</summary>
         [Fact]
         public async Task AnonymousStoresLoginAndOpensSyncing()
         {
@@ -66,7 +66,7 @@ namespace tvonlineuniv.Tests
             Assert.False(Application.CurrentActivity is Login);
         }
 
-        /// <summary>Job 3: btLogin shows the code and its URL, and approving the code shown stores login and opens Syncing.</summary>
+        /// <summary>The btLogin button shows the code and its URL, and approving the code shown stores login and opens Syncing.</summary>
         [Fact]
         public async Task GrantedCodeSignsIn()
         {
@@ -77,7 +77,7 @@ namespace tvonlineuniv.Tests
             Assert.False(Preferences.Get("loginAnonymous", false));
         }
 
-        /// <summary>Job 3: a refused code toasts login_fail and stores no login.</summary>
+        /// <summary>A refused code toasts login_fail and stores no login.</summary>
         [Fact]
         public async Task RefusedCodeToastsLoginFail()
         {
@@ -89,7 +89,7 @@ namespace tvonlineuniv.Tests
             Assert.IsType<Login>(Application.CurrentActivity);
         }
 
-        /// <summary>Job 3: a new Login shows the unexpired code again; at expiry the box hides with login_timeout only, and a later Login does not show it.</summary>
+        /// <summary>A new Login shows the unexpired code again; at expiry the box hides with login_timeout only, and a later Login does not show it.</summary>
         [Fact]
         public async Task CodeIsShownAgainUntilItExpires()
         {
@@ -107,7 +107,7 @@ namespace tvonlineuniv.Tests
             Assert.False(Preferences.Get("login", false));
         }
 
-        /// <summary>Job 4: clicks on boxes 3, 7 and 7 store organization 7 and leave only box 7 ticked, also on a new screen.</summary>
+        /// <summary>Clicks on boxes 3, 7 and 7 store organization 7 and leave only box 7 ticked, also on a new screen.</summary>
         [Fact]
         public void PersonalizationKeepsOneBoxTicked()
         {
@@ -120,7 +120,7 @@ namespace tvonlineuniv.Tests
             Assert.Equal([7], Ticked());
         }
 
-        /// <summary>Job 6: a new anonymous user gets Spain's public channels, the countries with working logo addresses, the EPG settings and the server list.</summary>
+        /// <summary>A new anonymous user gets Spain's public channels, the countries with working logo addresses, the EPG settings and the server list.</summary>
         [Fact]
         public async Task AnonymousSyncGetsPublicChannelsCountriesEpgAndServers()
         {
@@ -139,7 +139,7 @@ namespace tvonlineuniv.Tests
             Assert.NotEqual(0, Estadisticas.getLastUpdateDB());
         }
 
-        /// <summary>Job 5: an account's sync imports its backup (channels, lists, EPG sources, visible countries), then the public channels of its countries;
+        /// <summary>An account's sync imports its backup (channels, lists, EPG sources, visible countries), then the public channels of its countries;
         /// a backup that fails to import shows sync_failed and is not marked updated, so the next sync imports it.</summary>
         [Fact]
         public async Task AccountSyncImportsBackupThenPublicChannels()
