@@ -755,13 +755,13 @@ namespace tvonlineuniv
                 List<DevicesForWeb> lista_devices = await this.ProcesarDevices();
                 // Only devices seen in the last 24 hours are contacted.
                 long now = Utilidades.ToEpochTime(DateTime.Now.AddDays(-1));
-                foreach(DevicesForWeb devices in lista_devices)
+                foreach(DevicesForWeb device in lista_devices)
                 {
-                    if (devices.LastDate > now)
+                    if (device.LastDate > now)
                     {
-                        if (await this.getLoginDeviceRemote(devices.Ip))
+                        if (await this.getLoginDeviceRemote(device.Ip))
                         {
-                            List<ArchivosVideo> temp = await this.getRecordsFromDevice(devices.Ip);
+                            List<ArchivosVideo> temp = await this.getRecordsFromDevice(device.Ip);
                             if (temp != null)
                             {
                                 lista.AddRange(temp);                                

@@ -8,7 +8,7 @@ namespace Xamarin.DataModel
 	/// </summary>
 	public class canList : System.ComponentModel.INotifyPropertyChanged
 	{
-		private string titulo, alias, url, epg;
+		private string nombre, alias, url, epg;
 		private bool visibilidad, favorito;
 		private int id, idLista;
 		private short player;
@@ -17,10 +17,10 @@ namespace Xamarin.DataModel
         
 		public string Nombre
 		{
-			get { return titulo; }
+			get { return nombre; }
 			set
 			{
-				titulo = value;
+				nombre = value;
 				this.onPropertyChanged(this,"Nombre");
 			}
 		}

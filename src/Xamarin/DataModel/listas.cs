@@ -7,14 +7,14 @@ namespace Xamarin.DataModel
 	/// </summary>
 	class listas : System.ComponentModel.INotifyPropertyChanged
 	{
-		private string titulo, url;
+		private string nombre, url;
 		private int id;
 		public string Nombre
 		{
-			get { return titulo; }
+			get { return nombre; }
 			set
 			{
-				titulo = value;
+				nombre = value;
 				this.onPropertyChanged(this, "Nombre");
 			}
 		}
