@@ -9,14 +9,10 @@ namespace Xamarin.DataModel {
 		List<M3U> list = new List<M3U>();
 		List<string[]> imagenes = new List<string[]>();
 		public void readAll(JObject json){
-			try {
-				String cat = json ["name"].ToString ();
-				JToken groups = json ["groups"];
-				readGroups (groups, cat);
-			} catch (Exception e) {
-				// A list without its name or groups is not a W3U list.
-				throw;
-			}
+			// A list without its name or groups is not a W3U list, and throws here.
+			String cat = json ["name"].ToString ();
+			JToken groups = json ["groups"];
+			readGroups (groups, cat);
 		}
 		void readGroups(JToken json,String cat){
 			foreach (JToken i in json) {
