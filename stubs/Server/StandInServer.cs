@@ -20,7 +20,8 @@
 //   drive/                      the drive's files (PUT root:/icons/x.png:/content -> drive/icons/x.png)
 //   anything else               served at its own path: lists, DVB-I, shares, logos
 // The text ":PORT" in config.txt values and in every .xml read or served becomes ":<HTTP port>".
-// Endpoints (Settings holds the addresses): HTTP 127.0.0.1 and HTTPS localhost (self-signed, trusted):
+// Endpoints (Settings holds the addresses), on the same ports at every start so that stored addresses
+// still answer: HTTP 127.0.0.1:httpPort and HTTPS localhost:httpsPort (self-signed, trusted):
 //   POST /api/index.php (m = menu, listx, devicesx, trailer); POST /appTV/ (countries or an IPTV list
 //   name), GET /appTV/?Q=<path> (a logo file); POST /engine/; POST /authority/devicecode,
 //   /authority/token, GET|POST /authority/approve[?user_code=&approve=true|false];
@@ -35,11 +36,8 @@ using System.Text.Json.Nodes;
 using System.Xml.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Hosting.Server;
-using Microsoft.AspNetCore.Hosting.Server.Features;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.StaticFiles;
-using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 
 namespace StandIn
@@ -62,24 +60,21 @@ namespace StandIn
 
         StandInServer(string dataFolder) => dir = Path.GetFullPath(dataFolder);
 
-        public static async Task<StandInServer> StartAsync(string dataFolder, int devicePort = 11003)
+        public static async Task<StandInServer> StartAsync(string dataFolder, int httpPort = 11001, int httpsPort = 11002, int devicePort = 11003)
         {
-            var s = new StandInServer(dataFolder);
+            var s = new StandInServer(dataFolder) { HttpPort = httpPort, HttpsPort = httpsPort, DevicePort = devicePort };
             var cert = Certificate();
             var b = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = s.dir });
             b.Logging.ClearProviders();
             b.WebHost.ConfigureKestrel(k =>
             {
-                k.Listen(IPAddress.Loopback, 0);
-                k.Listen(IPAddress.Loopback, 0, o => o.UseHttps(cert));
+                k.Listen(IPAddress.Loopback, httpPort);
+                k.Listen(IPAddress.Loopback, httpsPort, o => o.UseHttps(cert));
                 k.Listen(IPAddress.Loopback, devicePort);
             });
             s.app = b.Build();
             s.app.Run(s.Handle);
             await s.app.StartAsync();
-            var ports = s.app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>()
-                .Addresses.Select(a => new Uri(a).Port).ToArray();
-            (s.HttpPort, s.HttpsPort, s.DevicePort) = (ports[0], ports[1], ports[2]);
             var h = $"http://127.0.0.1:{s.HttpPort}";
             s.Settings = new Dictionary<string, string>
             {
